@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DestroyWallEntity : BaseEntity {
+
+    void OnTriggerEnter2D(Collider2D col)
+    {
+        DoDeathEffects();
+
+        Destroy(this.gameObject);		//This line destroys this Gameobject.
+    }
+}

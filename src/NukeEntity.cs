@@ -1,0 +1,35 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.Video;
+
+public class NukeEntity : BaseEntity
+{
+    public AudioClip freeGuy;
+
+    public override void Start()
+    {
+        base.Start();
+    }
+
+
+    // Update is called once per frame
+    public virtual void Update()
+    {
+      
+    }
+
+    public override void OnDestroy()
+    {
+        base.OnDestroy();
+    }
+    private void OnTriggerEnter2D(Collider2D col)
+    {
+        var guyEntity = col.GetComponent<BaseEntity>();
+
+        if (guyEntity is GuyEntity)
+        {
+            Destroy(gameObject);
+        }
+    }
+
+}
