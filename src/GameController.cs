@@ -165,6 +165,7 @@ public class GameController : MonoBehaviour
 		HideHomeScreen ();
 		endOfGame = StartCoroutine (WaitToStartGame ());
 		settingsController.gameObject.SetActive(false);
+		StartCoroutine(WatchForCheatCodesCoroutine());
 	}
 
 	// Update is called once per frame

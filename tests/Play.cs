@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Test helper: a fresh scene from the start program on a clean engine, game statics back at
+/// their first values, saved prefs in a file of the test's own; frames and keys as a player gives them.
+/// </summary>
+public class Play
+{
+    static readonly Dictionary<FieldInfo, object> firstValues = FirstValues();
+    public Scene scene;
+    public GameController gc;
+
+    static Dictionary<FieldInfo, object> FirstValues()
+    {
+        var values = new Dictionary<FieldInfo, object>();
+        foreach (Type t in typeof(GameController).Assembly.GetTypes())
+        {
+            RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!f.IsInitOnly && !f.IsLiteral && !t.ContainsGenericParameters && !(f.GetValue(null) is System.Collections.IDictionary))
+                    values[f] = f.GetValue(null);
+        }
+        return values;
+    }
+
+    public Play(bool build = true)
+    {
+        EngineLoop.Reset();
+        foreach (var pair in firstValues)
+            pair.Key.SetValue(null, pair.Value);
+        PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
+        if (build)
+        {
+            scene = Scene.Build();
+            gc = scene.gameController;
+        }
+    }
+
+    public void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            EngineLoop.RunFrame(1f / 60f);
+    }
+
+    public void Seconds(float seconds)
+    {
+        Frames((int)Math.Round(seconds * 60));
+    }
+
+    public void Command(string command)
+    {
+        Program.Run(scene, command);
+    }
+
+    /// <summary>Waits out the attract mode's first second, presses fire and waits for the room's spawn to end.</summary>
+    public void StartGame()
+    {
+        Seconds(1.1f);
+        Command("0 fire");
+        Seconds(4f);
+    }
+
+    public T[] All<T>() where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>();
+    }
+
+    public T Add<T>(GameObject prefab, float x, float y) where T : Component
+    {
+        GameObject go = UnityEngine.Object.Instantiate(prefab, gc.roomRoot.transform);
+        go.transform.position = new Vector3(x, y, 0);
+        return go.GetComponent<T>();
+    }
+
+    public void Clear<T>() where T : Component
+    {
+        foreach (T c in All<T>())
+            UnityEngine.Object.DestroyImmediate(c.gameObject);
+    }
+}
