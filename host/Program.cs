@@ -105,6 +105,10 @@ public static class Program
         var text = new StringBuilder();
         text.AppendFormat("time {0:F2}  room {1}  player {2}  camera {3}\n", Time.time,
             gc.roomManager.currentRoomCoord, gc.player.transform.position, scene.mainCamera.rect);
+        float master, music;
+        gc.audioManager.audioMixer.GetFloat("MasterVolume", out master);
+        gc.audioManager.audioMixer.GetFloat("MusicVolume", out music);
+        text.AppendFormat("mixer MasterVolume {0:F1} dB  MusicVolume {1:F1} dB\n", master, music);
         text.Append("screens:");
         foreach (GameObject screen in scene.screens)
             if (screen.activeInHierarchy)

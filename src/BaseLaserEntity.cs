@@ -193,7 +193,7 @@ public abstract class BaseLaserEntity : BaseEntity
     {
         numOfReflects++;
 
-        if (numOfReflects < MaxReflections) // max number of reflects
+        if (numOfReflects <= MaxReflections) // max number of reflects
         {
 
             if (laserDirection == Direction.Left || laserDirection == Direction.Right || laserDirection == Direction.Up || laserDirection == Direction.Down)

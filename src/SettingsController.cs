@@ -46,7 +46,7 @@ public class SettingsController : MonoBehaviour
     {
         newLevel = Mathf.Round(newLevel * 10f) / 10f;
         soundSlider.SetValueWithoutNotify(newLevel);
-        var volumePercent = newLevel == 0f ? "off" : string.Format("{0}", (newLevel * 100f));
+        var volumePercent = newLevel == 0f ? "off" : string.Format("{0:0}", (newLevel * 100f));
         soundLabel.text = baseSoundLabelText + " " + volumePercent;
         GameController.instance.SetAndSaveMasterVolumeToPrefs(newLevel);
     }
@@ -55,7 +55,7 @@ public class SettingsController : MonoBehaviour
     {
         newLevel = Mathf.Round(newLevel * 10f) / 10f;
         musicSlider.SetValueWithoutNotify(newLevel);
-        var volumePercent = newLevel == 0f ? "off" : string.Format("{0}", (newLevel * 100f));
+        var volumePercent = newLevel == 0f ? "off" : string.Format("{0:0}", (newLevel * 100f));
         musicLabel.text = baseMusicLabelText + " " + volumePercent;
         GameController.instance.SetAndSaveMusicVolumeToPrefs(newLevel);
     }
