@@ -38,10 +38,37 @@ public class Play
             pair.Key.SetValue(null, pair.Value);
         PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
         if (build)
-        {
-            scene = Scene.Build();
-            gc = scene.gameController;
-        }
+            Build();
+    }
+
+    public void Build()
+    {
+        scene = Scene.Build();
+        gc = scene.gameController;
+        UnityEngine.Random.InitState(7);
+    }
+
+    public GuyEntity guy
+    {
+        get { return gc.player.GetComponent<GuyEntity>(); }
+    }
+
+    /// <summary>A laser of the given prefab at that point, flying that way, as an entity's Init sets it.</summary>
+    public BaseLaserEntity Laser(GameObject prefab, float x, float y, Direction direction)
+    {
+        var laser = UnityEngine.Object.Instantiate(prefab, gc.roomRoot.transform).GetComponent<BaseLaserEntity>();
+        laser.Init(new Vector3(x, y, 0), direction, null);
+        return laser;
+    }
+
+    public BaseLaserEntity GuyLaser(float x, float y, Direction direction = Direction.Right)
+    {
+        return Laser(guy.laserPrefab, x, y, direction);
+    }
+
+    public BaseLaserEntity RobotLaser(float x, float y, Direction direction)
+    {
+        return Laser(gc.robotPrefab.GetComponent<RobotEntity>().laserPrefab, x, y, direction);
     }
 
     public void Frames(int count)
@@ -60,12 +87,12 @@ public class Play
         Program.Run(scene, command);
     }
 
-    /// <summary>Waits out the attract mode's first second, presses fire and waits for the room's spawn to end.</summary>
+    /// <summary>Waits out the attract mode's first second, presses fire and waits until the robots may fire.</summary>
     public void StartGame()
     {
         Seconds(1.1f);
         Command("0 fire");
-        Seconds(4f);
+        Seconds(5.2f);
     }
 
     public T[] All<T>() where T : UnityEngine.Object
@@ -78,6 +105,32 @@ public class Play
         GameObject go = UnityEngine.Object.Instantiate(prefab, gc.roomRoot.transform);
         go.transform.position = new Vector3(x, y, 0);
         return go.GetComponent<T>();
+    }
+
+    /// <summary>An empty room with no Otto on the way: only what a test adds.</summary>
+    public void Quiet()
+    {
+        Clear<RobotEntity>();
+        Clear<TankEntity>();
+        Clear<JellyBotEntity>();
+        gc.destroyOtto();
+    }
+
+    /// <summary>What the console shows while the action runs.</summary>
+    public static string Output(Action action)
+    {
+        TextWriter was = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(was);
+        }
+        return output.ToString();
     }
 
     public void Clear<T>() where T : Component

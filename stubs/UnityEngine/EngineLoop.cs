@@ -48,7 +48,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject go in gameObjects.ToArray())
-                if (go.transform.parent == null)
+                if (go.transform.parent == null && !go.destroyed)
                     DestroyNow(go);
             destroyQueue.Clear();
             Physics2D.Reset();
@@ -236,26 +236,20 @@ namespace UnityEngine
                 obj.destroyed = true;
                 return;
             }
-            bool active = go.activeInHierarchy;
-            List<MonoBehaviour> all = Behaviours(go, new List<MonoBehaviour>());
-            if (active)
-                foreach (MonoBehaviour mb in all)
+            if (go.activeInHierarchy)
+                foreach (MonoBehaviour mb in Behaviours(go, new List<MonoBehaviour>()))
                     Sleep(mb);
-            foreach (MonoBehaviour mb in all)
+            foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true))
                 if (mb.awoken)
                     Call(mb, "OnDestroy", null);
-            go.transform.SetParent(null, false);
             MarkDestroyed(go);
         }
 
+        // Marks the object and its children destroyed before taking them apart, so none wakes on the way.
         static void MarkDestroyed(GameObject go)
         {
-            while (go.transform.childCount > 0)
-            {
-                Transform child = go.transform.GetChild(0);
-                child.SetParent(null, false);
-                MarkDestroyed(child.gameObject);
-            }
+            go.destroyed = true;
+            gameObjects.Remove(go);
             foreach (Component c in go.components)
             {
                 c.destroyed = true;
@@ -265,8 +259,13 @@ namespace UnityEngine
                     behaviours.Remove(mb);
                 }
             }
-            go.destroyed = true;
-            gameObjects.Remove(go);
+            while (go.transform.childCount > 0)
+            {
+                Transform child = go.transform.GetChild(0);
+                MarkDestroyed(child.gameObject);
+                child.SetParent(null, false);
+            }
+            go.transform.SetParent(null, false);
         }
 
         internal static T Clone<T>(T original, Transform parent, bool worldPositionStays) where T : Object

@@ -99,12 +99,17 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>()
         {
+            return GetComponentsInChildren<T>(false);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
             var found = new List<T>();
-            CollectInChildren(found);
+            CollectInChildren(found, includeInactive);
             return found.ToArray();
         }
 
-        void CollectInChildren<T>(List<T> found)
+        void CollectInChildren<T>(List<T> found, bool includeInactive)
         {
             foreach (Component c in components)
                 if (c is T t)
@@ -112,8 +117,8 @@ namespace UnityEngine
             for (int i = 0; i < transform.childCount; i++)
             {
                 GameObject child = transform.GetChild(i).gameObject;
-                if (child.activeSelf)
-                    child.CollectInChildren(found);
+                if (child.activeSelf || includeInactive)
+                    child.CollectInChildren(found, includeInactive);
             }
         }
 

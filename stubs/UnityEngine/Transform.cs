@@ -31,24 +31,24 @@ namespace UnityEngine
 
         float worldAngle
         {
-            get { return parentTransform == null ? localAngle : parentTransform.worldAngle + localAngle; }
+            get { return parentTransform is null ? localAngle : parentTransform.worldAngle + localAngle; }
         }
 
         public Vector3 position
         {
-            get { return parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition); }
-            set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
+            get { return parentTransform is null ? localPosition : parentTransform.TransformPoint(localPosition); }
+            set { localPosition = parentTransform is null ? value : parentTransform.InverseTransformPoint(value); }
         }
 
         public Quaternion rotation
         {
             get { return Quaternion.AngleAxis(worldAngle, Vector3.forward); }
-            set { localAngle = value.zAngle - (parentTransform == null ? 0f : parentTransform.worldAngle); }
+            set { localAngle = value.zAngle - (parentTransform is null ? 0f : parentTransform.worldAngle); }
         }
 
         public Vector3 lossyScale
         {
-            get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
+            get { return parentTransform is null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
         }
 
         public Vector3 right
@@ -70,12 +70,12 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 point)
         {
             Vector3 p = localPosition + Rotate(Vector3.Scale(localScale, point), localAngle);
-            return parentTransform == null ? p : parentTransform.TransformPoint(p);
+            return parentTransform is null ? p : parentTransform.TransformPoint(p);
         }
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
-            if (parentTransform != null)
+            if (!(parentTransform is null))
                 point = parentTransform.InverseTransformPoint(point);
             Vector3 p = Rotate(point - localPosition, -localAngle);
             return new Vector3(p.x / localScale.x, p.y / localScale.y, p.z / localScale.z);
@@ -86,15 +86,15 @@ namespace UnityEngine
             bool was = gameObject.activeInHierarchy;
             Vector3 worldPos = position;
             float angle = worldAngle;
-            if (parentTransform != null)
+            if (!(parentTransform is null))
                 parentTransform.children.Remove(this);
             parentTransform = newParent;
-            if (newParent != null)
+            if (!(newParent is null))
                 newParent.children.Add(this);
             if (worldPositionStays)
             {
                 position = worldPos;
-                localAngle = angle - (newParent == null ? 0f : newParent.worldAngle);
+                localAngle = angle - (newParent is null ? 0f : newParent.worldAngle);
             }
             EngineLoop.ActivationChanged(gameObject, was);
         }

@@ -1,0 +1,211 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>One test a job of shared/JOBS.md, through the start program's scene and frames.</summary>
+public class JobTests
+{
+    static void Near(float expected, float actual, float tolerance = 0.5f)
+    {
+        Assert.InRange(actual, expected - tolerance, expected + tolerance);
+    }
+
+    static float MixerValue(Play p, string name)
+    {
+        float value;
+        Assert.True(p.gc.audioManager.audioMixer.GetFloat(name, out value));
+        return value;
+    }
+
+    [Fact]
+    public void Job01_AttractModeLoopsHomeInstructionsHighScoresWithSavedVolumes()
+    {
+        var p = new Play(false);
+        PlayerPrefs.SetFloat("SoundVolume", 0.5f);
+        p.Build();
+        p.Frames(1);
+        Assert.True(p.gc.gameOverBanner.activeSelf && p.gc.copyright.activeSelf);
+        Assert.False(p.gc.pressKey.activeSelf);
+        Near(20f * (float)Math.Log10(0.5), MixerValue(p, "MasterVolume"), 0.01f);
+        Near(20f * (float)Math.Log10(0.3), MixerValue(p, "MusicVolume"), 0.01f);
+        p.Seconds(1.1f);
+        Assert.True(p.gc.pressKey.activeSelf);
+        p.Seconds(3f);
+        Assert.True(p.gc.instructionsPageGameObj.activeSelf);
+        Assert.False(p.gc.gameOverBanner.activeSelf);
+        p.Seconds(8f);
+        Assert.True(p.gc.highScoreDisplayGameObj.gameObject.activeSelf);
+        Assert.False(p.gc.instructionsPageGameObj.activeSelf);
+        p.Seconds(8f);
+        Assert.True(p.gc.gameOverBanner.activeSelf);
+        Assert.False(p.gc.highScoreDisplayGameObj.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Job02_FireStartsAGameInTheStartingRoom()
+    {
+        var p = new Play();
+        p.Seconds(1.1f);
+        GameController.playerScore = 1234;
+        p.Command("0 fire");
+        Assert.Equal(0, GameController.playerScore);
+        Assert.Equal(4, GameController.playerCount);
+        Assert.Equal(new Vector2Int(0, 50), p.gc.roomManager.currentRoomCoord);
+        Assert.True(p.gc.player.activeSelf);
+        Assert.Equal(new Vector3(-830, 0, 0), p.gc.player.transform.position);
+        Assert.False(p.gc.pressKey.activeSelf || p.gc.gameOverBanner.activeSelf);
+    }
+
+    [Fact]
+    public void Job03_RoomWithoutFileFallsBackToTheSampleRoomUnderItsRoot()
+    {
+        var p = new Play();
+        var root = new GameObject("room");
+        string log = Play.Output(() => p.gc.roomManager.InstantiateRoom(root, new Vector2Int(5, 5)));
+        Assert.Contains("FAILED TO LOAD: Rooms/Room0505", log);
+        Func<Type, float, float, bool> wallAt = (type, x, y) => root.GetComponentsInChildren<BaseEntity>()
+            .Any(w => w.GetType() == type && w.transform.position == new Vector3(x, y, -1));
+        Assert.True(wallAt(typeof(BrickWallEntity), -953, 533));
+        Assert.True(wallAt(typeof(DestroyWallEntity), -693, 520));
+        Assert.True(wallAt(typeof(ReflectWallEntity), 347, 273));
+        Assert.False(wallAt(typeof(BrickWallEntity), -953, 533 - 25 * 13));
+
+        p.gc.roomManager.InstantiateRoom(root, new Vector2Int(1, 50));
+        Assert.True(p.gc.roomManager.currentRoomDef.info.smarterEasyBots);
+        p.gc.roomManager.DestroyRoom(root);
+        p.Frames(1);
+        Assert.Equal(0, root.transform.childCount);
+    }
+
+    [Fact]
+    public void Job04_RoomCellsSpawnEveryKindWithDelaysAndAShield()
+    {
+        var p = new Play();
+        p.Seconds(1.1f);
+        string log = Play.Output(() => p.Command("0 fire"));
+        Assert.Equal(1, BaseEntity.GetInstanceCount(typeof(RobotEntity)));
+        Assert.Equal(1, BaseEntity.GetInstanceCount(typeof(HealthEntity)));
+        Assert.Equal(1, BaseEntity.GetInstanceCount(typeof(PowerUpEntity)));
+        Assert.True(GameController.pauseGameplayForBotSpawn);
+        p.Seconds(0.45f);
+        Assert.Equal(2, BaseEntity.GetInstanceCount(typeof(RobotEntity)));
+        log += Play.Output(() => p.Seconds(1.5f));
+        Assert.Contains("spawnSounds: spawnSound", log);
+        Assert.True(p.gc.shieldEffect.activeSelf);
+        p.Seconds(2.1f);
+        Assert.False(p.gc.shieldEffect.activeSelf || GameController.pauseGameplayForBotSpawn);
+
+        p.gc.SetupRoom(new Vector2Int(1, 50));
+        p.Seconds(0.2f);
+        Assert.True(GameController.supressSpawnSound);
+        foreach (Type kind in new[] { typeof(TankEntity), typeof(JellyBotEntity), typeof(MachineEntity), typeof(PowerEntity), typeof(NukeEntity) })
+            Assert.Equal(1, BaseEntity.GetInstanceCount(kind));
+        Assert.Equal(2, BaseEntity.GetInstanceCount(typeof(RobotEntity)));
+    }
+
+    [Fact]
+    public void Job05_PlayerWalksEightWaysAndStopsAtAWall()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        p.Command("0.5 right");
+        Near(-705, p.gc.player.transform.position.x, 1);
+        p.Command("0.2 down left");
+        Near(-755, p.gc.player.transform.position.x, 1);
+        Near(-50, p.gc.player.transform.position.y, 1);
+        p.Command("2 left");
+        Assert.InRange(p.gc.player.transform.position.x, -927, -921);
+    }
+
+    [Fact]
+    public void Job06_PlayerShootsTwoLasersAtATimeThatStopAtTheWall()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        p.Command("0 right fire");
+        GuyLaserEntity laser = p.All<GuyLaserEntity>().Single();
+        p.Frames(6);
+        Assert.True(laser.transform.position.x > -830 + 80);
+        Near(0, laser.transform.position.y);
+        for (int i = 0; i < 40; i++)
+        {
+            p.Command("0 right fire");
+            Assert.True(BaseEntity.GetInstanceCount(typeof(GuyLaserEntity)) <= 2);
+        }
+        p.Seconds(2);
+        Assert.Equal(0, BaseEntity.GetInstanceCount(typeof(GuyLaserEntity)));
+        Assert.Equal(new Vector3(-830, 0, 0), p.gc.player.transform.position);
+    }
+
+    [Fact]
+    public void Job07_RobotsWalkAtThePlayerAndFireAlongALine()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        RobotEntity robot = p.Add<RobotEntity>(p.gc.robotPrefab, -500, -200);
+        p.Seconds(0.5f);
+        Near(-525, robot.transform.position.x, 1);
+        Near(-200, robot.transform.position.y, 0.01f);
+        GameController.smarterEasyBots = true;
+        p.Seconds(0.5f);
+        Near(-550, robot.transform.position.x, 1);
+        Near(-175, robot.transform.position.y, 1);
+
+        p.Quiet();
+        p.Add<RobotEntity>(p.gc.robotPrefab, -500, 0);
+        bool fired = false;
+        for (int i = 0; i < 600 && !fired; i++)
+        {
+            p.Frames(1);
+            fired = BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)) > 0;
+        }
+        Assert.True(fired);
+    }
+
+    [Fact]
+    public void Job08_TankChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        TankEntity tank = p.Add<TankEntity>(p.gc.tankPrefab, -500, 0);
+        p.Frames(2);
+        Assert.Equal(1, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
+        Assert.True(tank.transform.position.x < -500 - 4);
+
+        p.Quiet();
+        p.Clear<RobotLaserEntity>();
+        for (int y = -130; y <= 130; y += 13)
+            p.Add<BrickWallEntity>(p.gc.roomManager.brickWallPrefab, -600, y);
+        tank = p.Add<TankEntity>(p.gc.tankPrefab, -300, 0);
+        p.Seconds(1);
+        Assert.NotEqual(new Vector3(-300, 0, 0), tank.transform.position);
+        Assert.True(Vector2.Distance(tank.transform.position, new Vector2(-300, 0)) < 70);
+        Assert.Equal(0, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
+    }
+
+    [Fact]
+    public void Job09_JellyBotChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        JellyBotEntity jelly = p.Add<JellyBotEntity>(p.gc.jellyPrefab, -500, 0);
+        p.Frames(2);
+        Assert.Equal(1, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
+        Assert.True(jelly.transform.position.x < -500 - 6);
+
+        p.Quiet();
+        p.Clear<RobotLaserEntity>();
+        for (int y = -130; y <= 130; y += 13)
+            p.Add<BrickWallEntity>(p.gc.roomManager.brickWallPrefab, -600, y);
+        jelly = p.Add<JellyBotEntity>(p.gc.jellyPrefab, -300, 0);
+        p.Seconds(1);
+        Assert.NotEqual(new Vector3(-300, 0, 0), jelly.transform.position);
+        Assert.Equal(0, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
+    }
+}
