@@ -208,4 +208,127 @@ public class JobTests
         Assert.NotEqual(new Vector3(-300, 0, 0), jelly.transform.position);
         Assert.Equal(0, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
     }
+
+    [Fact]
+    public void Job10_KillsScoreWithTheRoomSpeedBonusAndAFreeLifeAt100000()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        GameController.robotMovementSpeedMod = 10;
+        p.Add<RobotEntity>(p.gc.robotPrefab, -600, 0);
+        p.Command("0 right fire");
+        p.Seconds(0.5f);
+        Assert.Equal(70, GameController.playerScore);
+        GameController.playerScore = 99950;
+        p.Add<RobotEntity>(p.gc.robotPrefab, -600, 0);
+        string log = Play.Output(() => { p.Command("0 right fire"); p.Seconds(0.5f); });
+        Assert.Equal(100020, GameController.playerScore);
+        Assert.Equal(5, GameController.playerCount);
+        Assert.Contains("guyTalk: freeGuySound", log);
+    }
+
+    [Fact]
+    public void Job11_DyingCostsALifeAndTheLastOneEndsTheGame()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        string log = Play.Output(() => { p.RobotLaser(-700, 0, Direction.Left); p.Seconds(0.5f); });
+        Assert.Equal(3, GameController.playerCount);
+        Assert.Contains("robotTalk: randomRobotTauntsGuyDead", log);
+        Assert.True(GameController.pauseGameplayForGuyDeath);
+        Assert.True(p.guy.bloodPool.emission.enabled);
+        p.Seconds(0.7f);
+        Assert.True(p.gc.shieldEffect.activeSelf && GameController.guyCanMove);
+        p.Seconds(2f);
+        Assert.False(p.gc.shieldEffect.activeSelf || GameController.pauseGameplayForGuyDeath);
+
+        GameController.playerCount = 1;
+        p.RobotLaser(-700, 0, Direction.Left);
+        p.Seconds(0.5f);
+        Assert.Equal(0, GameController.playerCount);
+        p.Seconds(4f);
+        Assert.True(GameController.pauseGameplayWhileGameOver);
+        Assert.False(p.gc.player.activeSelf);
+        Assert.True(p.gc.gameOverBanner.activeSelf);
+        Assert.False(p.gc.highScoreEntryGameObj.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Job12_OttoComesAfterTheTimeoutChasesAndComesBackFasterWhenShot()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Command("type godmode");
+        p.Clear<RobotEntity>();
+        p.Seconds(3f);
+        Assert.Null(GameController.ottoObject);
+        p.Seconds(1.2f);
+        GameObject otto = GameController.ottoObject;
+        Assert.NotNull(otto);
+        float distance = Vector2.Distance(otto.transform.position, p.gc.player.transform.position);
+        float speed = otto.GetComponent<OttoEntity>().speed;
+        p.Seconds(1f);
+        Assert.True(Vector2.Distance(otto.transform.position, p.gc.player.transform.position) < distance);
+        Assert.True(otto.GetComponent<OttoEntity>().speed > speed);
+
+        int score = GameController.playerScore;
+        p.GuyLaser(otto.transform.position.x, otto.transform.position.y);
+        p.Frames(2);
+        Assert.Equal(score + 500, GameController.playerScore);
+        Assert.Equal(350, GameController.ottoMaxSpeed);
+        Assert.True(otto == null);
+        p.Seconds(2.2f);
+        Assert.NotNull(GameController.ottoObject);
+    }
+
+    [Fact]
+    public void Job13_LeavingThroughAnOpeningScrollsToTheNextRoomWithAClearedBonus()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        int score = GameController.playerScore;
+        p.gc.player.transform.position = new Vector3(590, 150, 0);
+        p.Command("0.1 right");
+        Assert.True(GameController.pauseGameplayForRoomTransition);
+        Assert.NotNull(GameObject.Find("incomingRoom"));
+        p.Seconds(2.2f);
+        Assert.Equal(new Vector2Int(1, 50), p.gc.roomManager.currentRoomCoord);
+        Assert.Equal(new Vector3(-905, 150, 0), p.gc.player.transform.position);
+        Assert.Equal(score + 3000, GameController.playerScore);
+        Assert.Equal(1, p.gc.GetRoomCounter(new Vector2Int(1, 50)));
+        Assert.False(GameController.pauseGameplayForRoomTransition);
+    }
+
+    [Fact]
+    public void Job14_PickUpsGiveALifeFasterShotsAndANuke()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        HealthEntity health = p.Add<HealthEntity>(p.gc.healthPrefab, -830, 0);
+        p.Frames(2);
+        Assert.Equal(5, GameController.playerCount);
+        Assert.True(health == null);
+
+        p.Add<PowerUpEntity>(p.gc.powerUpPrefab, -830, 0);
+        p.Frames(2);
+        Assert.Equal(10, GameController.maxLasers);
+        Assert.Equal(200, GameController.speedBonus);
+        p.Command("0.2 right");
+        Near(-830 + 0.2f * 450, p.gc.player.transform.position.x, 5);
+
+        p.Add<NukeEntity>(p.gc.nukePrefab, p.gc.player.transform.position.x, 0);
+        p.Seconds(0.4f);
+        GuyLaserEntity[] lasers = p.All<GuyLaserEntity>();
+        Assert.True(lasers.Length >= 6);
+        Assert.Equal(lasers.Length, lasers.Select(l => l.transform.right.ToString()).Distinct().Count());
+
+        p.gc.player.transform.position = new Vector3(590, 150, 0);
+        p.Command("0.1 right");
+        Assert.Equal(2, GameController.maxLasers);
+        Assert.Equal(0, GameController.speedBonus);
+    }
 }
