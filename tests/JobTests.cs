@@ -331,4 +331,133 @@ public class JobTests
         Assert.Equal(2, GameController.maxLasers);
         Assert.Equal(0, GameController.speedBonus);
     }
+
+    [Fact]
+    public void Job15_SpawnerMachineMakesARobotEverySpawnTimerUntilShot()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Command("type godmode");
+        p.Quiet();
+        p.Add<RobotEntity>(p.gc.robotPrefab, -600, -400);
+        MachineEntity machine = p.Add<MachineEntity>(p.gc.machinePrefab, 300, 300);
+        p.Seconds(5.3f);
+        Assert.Equal(2, BaseEntity.GetInstanceCount(typeof(RobotEntity)));
+        Assert.True((bool)machine.spawnAnimator.parameters["spawn"]);
+
+        int score = GameController.playerScore;
+        p.GuyLaser(300, 300);
+        p.Frames(2);
+        Assert.Equal(score + 500, GameController.playerScore);
+        Assert.Null(machine.botSpawner);
+        p.Seconds(5.3f);
+        Assert.Equal(2, BaseEntity.GetInstanceCount(typeof(RobotEntity)));
+    }
+
+    [Fact]
+    public void Job16_ShootingThePowerGeneratorStopsEveryRobot()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Command("type godmode");
+        p.Quiet();
+        RobotEntity robot = p.Add<RobotEntity>(p.gc.robotPrefab, -500, -300);
+        PowerEntity power = p.Add<PowerEntity>(p.gc.powerPrefab, 0, 300);
+        p.Frames(1);
+        p.GuyLaser(0, 300);
+        p.Frames(2);
+        Assert.True(GameController.powerIsDown);
+        Assert.True((bool)power.GetComponent<Animator>().parameters["powerDown"]);
+        Vector3 stopped = robot.transform.position;
+        p.Seconds(1f);
+        Assert.Equal(stopped, robot.transform.position);
+    }
+
+    [Fact]
+    public void Job17_BossLosesItsClawsThenDiesAndANewHarderRoundStarts()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Command("type godmode");
+        p.Command("type findchuck");
+        Assert.Equal(new Vector2Int(16, 45), p.gc.roomManager.currentRoomCoord);
+        BossEntity boss = p.All<BossEntity>().Single();
+        p.Seconds(6f);
+        Assert.Equal(5, BossClawEntity.clawCount);
+        Assert.True(BaseEntity.GetInstanceCount(typeof(BossClawLaserEntity)) > 0);
+
+        int score = GameController.playerScore;
+        foreach (BossClawEntity claw in boss.GetComponentsInChildren<BossClawEntity>())
+        {
+            for (int hit = 0; hit < 30 && claw != null; hit++)
+            {
+                p.GuyLaser(claw.transform.position.x, claw.transform.position.y);
+                p.Frames(2);
+            }
+            Assert.True(claw == null);
+        }
+        Assert.Equal(score + 5000, GameController.playerScore);
+        Assert.Equal(5, p.gc.roomRoot.GetComponentsInChildren<Animator>().Count(a => a.parameters.ContainsKey("dead")));
+
+        for (int hit = 0; hit < 60 && boss.colliderHealth > 0; hit++)
+        {
+            p.GuyLaser(boss.transform.position.x, boss.transform.position.y);
+            p.Frames(2);
+            if (boss.colliderHealth == 12)
+                Assert.True((bool)boss.bossDamageAnimator.parameters["damage2"]);
+        }
+        Assert.True((bool)boss.bossDamageAnimator.parameters["dead"]);
+        Assert.Equal(score + 15000, GameController.playerScore);
+        p.Seconds(5f);
+        Assert.True(p.gc.gameOverOne.gameObject.activeSelf);
+        p.Seconds(7f);
+        Assert.True(p.gc.gameOverTwo.gameObject.activeSelf);
+        p.Seconds(6.2f);
+        Assert.Equal(6, p.All<HealthEntity>().Length);
+        p.Seconds(6f);
+        Assert.Equal(new Vector2Int(0, 50), p.gc.roomManager.currentRoomCoord);
+        Assert.Equal(100, GameController.globalRobotMoveSpeedMod);
+        Assert.Equal(100, GameController.robotMovementSpeedMod);
+    }
+
+    [Fact]
+    public void Job18_QualifyingScoreEntersThreeInitialsAndSavesThem()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        GameController.playerCount = 1;
+        GameController.playerScore = 50000;
+        p.RobotLaser(-700, 0, Direction.Left);
+        p.Seconds(4.5f);
+        Assert.True(p.gc.highScoreEntryGameObj.isActiveAndEnabled);
+        p.Seconds(0.8f);
+        foreach (string keys in new[] { "0.1 up", "0.3", "0.3 fire", "0.4", "0.3 fire", "0.4", "0.1 up", "0.3", "0.1 up", "0.3", "0.3 fire", "0.1" })
+            p.Command(keys);
+        Assert.False(p.gc.highScoreEntryGameObj.gameObject.activeSelf);
+        HighScorePrefs.NameAndScore best = HighScorePrefs.LoadHighScoresFromPrefs()[0];
+        Assert.Equal("BAC", best.name);
+        Assert.Equal(50000, best.score);
+        p.Seconds(1.1f);
+        Assert.True(p.gc.gameOverBanner.activeSelf);
+    }
+
+    [Fact]
+    public void Job19_HighScoreTableShowsTheSavedScoresLineByLine()
+    {
+        var p = new Play(false);
+        HighScorePrefs.MergeEntryAndSaveToPrefs("NEW", 99999);
+        p.Build();
+        p.Seconds(12.1f);
+        Assert.True(p.gc.highScoreDisplayGameObj.gameObject.activeSelf);
+        p.Seconds(2.1f);
+        Assert.Equal("NEW\nACE\n", p.gc.highScoreDisplayGameObj.topNames.text);
+        Assert.Equal("99999\n30000\n", p.gc.highScoreDisplayGameObj.topScores.text);
+        p.Seconds(5f);
+        Assert.Equal(10, p.gc.highScoreDisplayGameObj.topNames.text.Split('\n').Length - 1);
+        Assert.EndsWith("LOL\n", p.gc.highScoreDisplayGameObj.topNames.text);
+        p.Command("ok");
+        Assert.False(p.gc.highScoreDisplayGameObj.gameObject.activeSelf);
+        Assert.True(p.gc.gameOverBanner.activeSelf);
+    }
 }
