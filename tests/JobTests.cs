@@ -460,4 +460,199 @@ public class JobTests
         Assert.False(p.gc.highScoreDisplayGameObj.gameObject.activeSelf);
         Assert.True(p.gc.gameOverBanner.activeSelf);
     }
+
+    [Fact]
+    public void Job20_SettingsPanelPausesAndSetsSavedVolumesInTenths()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Command("settings");
+        Assert.True(GameController.pauseGameplay);
+        p.Frames(1);
+        Assert.Equal("Sound 40", p.gc.settingsController.soundLabel.text);
+        p.Command("sound 0.26");
+        Assert.Equal("Sound 30", p.gc.settingsController.soundLabel.text);
+        Assert.Equal(0.3f, PlayerPrefs.GetFloat("SoundVolume", 0));
+        Near(20f * (float)Math.Log10(0.3), MixerValue(p, "MasterVolume"), 0.01f);
+        p.Command("music 0.04");
+        Assert.Equal("Music off", p.gc.settingsController.musicLabel.text);
+        Near(-80, MixerValue(p, "MusicVolume"), 0.01f);
+        p.Command("ok");
+        Assert.False(p.gc.settingsController.gameObject.activeSelf || GameController.pauseGameplay);
+    }
+
+    [Fact]
+    public void Job21_SoundPlaysThemeTauntMusicAndEffectsOnTheirChannels()
+    {
+        var p = new Play();
+        string log = Play.Output(() => p.Frames(1));
+        Assert.Contains("musicTrack: furyTheme", log);
+        p.Seconds(1.1f);
+        log = Play.Output(() => p.Command("0 fire"));
+        Assert.Matches("(guyTalk: randomGuyTauntsPregame|robotTalk: randomRobotTauntsPregame)", log);
+        Assert.True(p.gc.audioManager.AnyClipPlaying());
+        Assert.Equal("", Play.Output(() => p.gc.audioManager.PlayRobotSound(p.gc.audioManager.chicken)));
+        log = Play.Output(() => p.Seconds(1.5f));
+        Assert.Contains("musicTrack: randomMusicTracks", log);
+        Assert.Contains("spawnSounds: spawnSound", log);
+    }
+
+    [Fact]
+    public void Job22_AnalyticsSendsEventsAndScoresWithRecordAndDeviceIds()
+    {
+        var listener = new System.Net.HttpListener();
+        int port = new System.Random().Next(20000, 40000);
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", "http://127.0.0.1:" + port);
+        try
+        {
+            var p = new Play();
+            p.Frames(1);
+            System.Net.HttpListenerRequest init = NextRequest(listener, p);
+            Assert.Equal("/analytics/analytics.php", init.Url.AbsolutePath);
+            Assert.Equal("init", init.QueryString["varKey"]);
+            Assert.Equal(AnalyticsManager.MD5Hash("init" + init.QueryString["value"]), init.QueryString["recordID"]);
+            Assert.Equal(PlayerPrefs.GetString("DeviceGuid", ""), init.QueryString["session"]);
+
+            p.gc.analyticsManager.PostScore(1234, "A B");
+            System.Net.HttpListenerRequest score = NextRequest(listener, p);
+            Assert.Equal("/analytics/highscore.php", score.Url.AbsolutePath);
+            Assert.Equal("1234", score.QueryString["score"]);
+            Assert.Equal("A B", score.QueryString["initials"]);
+            Assert.Equal(init.QueryString["session"], score.QueryString["session"]);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", null);
+            listener.Stop();
+        }
+    }
+
+    static System.Net.HttpListenerRequest NextRequest(System.Net.HttpListener listener, Play p)
+    {
+        var next = listener.GetContextAsync();
+        for (int i = 0; i < 500 && !next.Wait(10); i++)
+            p.Frames(1);
+        next.Result.Response.Close();
+        return next.Result.Request;
+    }
+
+    [Fact]
+    public void Job23_CheatCodesTypedDuringAGame()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        p.Command("0 l");
+        Assert.False(GameController.pauseGameplayForRoomTransition);
+        p.Command("type godmode");
+        Assert.True(GameController.isGodModeEnabled);
+        Assert.False(p.gc.player.GetComponent<BoxCollider2D>().enabled);
+        p.Command("type dudes");
+        Assert.Equal(99, GameController.playerCount);
+        p.Command("type fps");
+        Assert.True(p.gc.fpsLabel.gameObject.activeSelf);
+        p.Command("0 l");
+        Assert.True(GameController.pauseGameplayForRoomTransition);
+        p.Seconds(2.2f);
+        Assert.Equal(new Vector2Int(1, 50), p.gc.roomManager.currentRoomCoord);
+        Assert.Equal(-885, p.gc.player.transform.position.x);
+    }
+
+    [Fact]
+    public void Job24_HudShowsScoreLivesBonusFpsVersionAndBuildTime()
+    {
+        var p = new Play();
+        p.StartGame();
+        Assert.Equal("Version: 1.1A1", p.gc.versionLabel.text);
+        Assert.Equal("Score\n0\n\nLives: 4", p.gc.scoreLabel.text);
+        Assert.Equal("FPS: 60", p.gc.fpsLabel.text);
+        GameController.bonusScore = 3000;
+        p.Frames(1);
+        Assert.Equal("Score\n0\n\nLives: 4\n\nBONUS\n3000", p.gc.scoreLabel.text);
+        p.gc.buildInfoObj.buildTimeStampDateTimeTicks = new DateTime(2024, 5, 6, 7, 8, 0).Ticks;
+        Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 0).ToString("g"), p.gc.GetFormattedBuildTimeStamp());
+    }
+
+    [Fact]
+    public void Job25_CameraLetterboxesA16To10Window()
+    {
+        var p = new Play();
+        p.Command("screen 1920 1200");
+        Rect rect = p.scene.mainCamera.rect;
+        Assert.Equal(new[] { 0f, 0.05f, 1f, 0.9f }, new[] { rect.x, rect.y, rect.width, rect.height }.Select(v => (float)Math.Round(v, 4)));
+    }
+
+    [Fact]
+    public void Job26_EffectsRemoveTurnCycleColoursAndStartAnimationsAtRandom()
+    {
+        var p = new Play();
+        p.Seconds(1.1f);
+        p.Command("0 fire");
+        Assert.Equal("walk", p.All<RobotEntity>()[0].GetComponent<Animator>().playing);
+        Material walls = p.gc.roomManager.brickWallPrefab.GetComponent<SpriteRenderer>().material;
+        Material reflecting = p.gc.roomManager.reflectWallPrefab.GetComponent<SpriteRenderer>().material;
+        Color wallColor = walls.color, reflectColor = reflecting.color;
+        p.Seconds(0.4f);
+        Assert.NotEqual(wallColor, walls.color);
+        Assert.NotEqual(reflectColor, reflecting.color);
+        p.Seconds(4f);
+
+        p.Quiet();
+        p.Add<RobotEntity>(p.gc.robotPrefab, -600, 0);
+        p.Command("0 right fire");
+        p.Seconds(0.4f);
+        Assert.Single(GameObject.FindObjectsOfType<Destroyer>());
+        p.Seconds(1f);
+        Assert.Empty(GameObject.FindObjectsOfType<Destroyer>());
+
+        p.Command("type findchuck");
+        p.Frames(2);
+        Transform eye = p.All<LookAt>().Single().transform;
+        Vector2 toPlayer = (Vector2)(p.gc.player.transform.position - eye.position);
+        Near(Mathf.Atan2(toPlayer.y, toPlayer.x), Mathf.Atan2(eye.right.y, eye.right.x), 0.01f);
+
+        UnityEngine.Object.DestroyImmediate(p.scene.root);
+        Assert.Equal(Color.white, walls.color);
+    }
+
+    [Fact]
+    public void Job27_DebugOverlayListsLiveEntityCounts()
+    {
+        var p = new Play();
+        p.StartGame();
+        p.Quiet();
+        p.Add<TankEntity>(p.gc.tankPrefab, 0, 300);
+        p.Add<TankEntity>(p.gc.tankPrefab, 0, -300);
+        string overlay = Play.Output(BaseEntity.OnGUI_DrawEntityCounts);
+        Assert.Contains("   Type=TankEntity   cnt=2", overlay);
+        Assert.Contains("   Type=RobotEntity   cnt=0", overlay);
+    }
+
+    [Fact]
+    public void Job28_RoomAndDirectionHelpers()
+    {
+        Assert.Equal("Room0050", RoomManager.GetRoomNameFromCoord(new Vector2Int(0, 50)));
+        Assert.Equal(new Vector2Int(16, 45), RoomManager.GetRoomCoordFromName("Room1645"));
+        Assert.Null(RoomManager.GetRoomCoordFromName("Room165"));
+        Assert.Equal("Rooms/Room0150", RoomManager.GetRoomResourcePathFromCoord(new Vector2Int(1, 50)));
+        Assert.Equal("Assets/Resources/Rooms/Room0150.asset", RoomManager.GetRoomAssetPathFromCoord(new Vector2Int(1, 50)));
+        Assert.False(RoomManager.IsRoomCoordValid(new Vector2Int(100, 0)));
+        Assert.Equal(new Vector2Int(0, 49), RoomManager.GetRelativeRoomCoord(new Vector2Int(0, 50), Direction.Up));
+        Assert.Equal(new Vector2Int(0, 51), RoomManager.GetRelativeRoomCoord(new Vector2Int(0, 50), Direction.Down));
+
+        var room = ScriptableObject.CreateInstance<RoomDefinition>();
+        room.SetupAllWalls();
+        Assert.Equal(RoomDefinition.WallType.Brick, room.GetCellFromCellXY(3, 2).leftWallType);
+        Assert.Equal(RoomDefinition.WallType.None, room.GetCellFromCellXY(3, 4).leftWallType);
+        Assert.Equal(RoomDefinition.WallType.None, room.GetCellFromCellXY(6, 2).topWallType);
+        int x, y;
+        room.GetCellXYFromIndex(16, out x, out y);
+        Assert.Equal((2, 2), (x, y));
+
+        Assert.True(Direction.UpLeft.IsDiagonal() && Direction.UpLeft.HasHorizontal() && Direction.UpLeft.HasVertical());
+        Assert.True(Direction.Left.IsHorizontal() && !Direction.Left.HasVertical() && !Direction.Left.IsVertical());
+        Assert.False(Direction.None.HasHorizontal());
+    }
 }
