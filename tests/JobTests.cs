@@ -529,7 +529,7 @@ public class JobTests
         }
     }
 
-    static System.Net.HttpListenerRequest NextRequest(System.Net.HttpListener listener, Play p)
+    internal static System.Net.HttpListenerRequest NextRequest(System.Net.HttpListener listener, Play p)
     {
         var next = listener.GetContextAsync();
         for (int i = 0; i < 500 && !next.Wait(10); i++)
