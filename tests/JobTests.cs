@@ -500,42 +500,23 @@ public class JobTests
     [Fact]
     public void Job22_AnalyticsSendsEventsAndScoresWithRecordAndDeviceIds()
     {
-        var listener = new System.Net.HttpListener();
-        int port = new System.Random().Next(20000, 40000);
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", "http://127.0.0.1:" + port);
-        try
+        Play.WithEndpoint(listener =>
         {
             var p = new Play();
             p.Frames(1);
-            System.Net.HttpListenerRequest init = NextRequest(listener, p);
+            System.Net.HttpListenerRequest init = p.NextRequest(listener);
             Assert.Equal("/analytics/analytics.php", init.Url.AbsolutePath);
             Assert.Equal("init", init.QueryString["varKey"]);
             Assert.Equal(AnalyticsManager.MD5Hash("init" + init.QueryString["value"]), init.QueryString["recordID"]);
             Assert.Equal(PlayerPrefs.GetString("DeviceGuid", ""), init.QueryString["session"]);
 
             p.gc.analyticsManager.PostScore(1234, "A B");
-            System.Net.HttpListenerRequest score = NextRequest(listener, p);
+            System.Net.HttpListenerRequest score = p.NextRequest(listener);
             Assert.Equal("/analytics/highscore.php", score.Url.AbsolutePath);
             Assert.Equal("1234", score.QueryString["score"]);
             Assert.Equal("A B", score.QueryString["initials"]);
             Assert.Equal(init.QueryString["session"], score.QueryString["session"]);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", null);
-            listener.Stop();
-        }
-    }
-
-    internal static System.Net.HttpListenerRequest NextRequest(System.Net.HttpListener listener, Play p)
-    {
-        var next = listener.GetContextAsync();
-        for (int i = 0; i < 500 && !next.Wait(10); i++)
-            p.Frames(1);
-        next.Result.Response.Close();
-        return next.Result.Request;
+        });
     }
 
     [Fact]

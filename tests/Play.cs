@@ -116,6 +116,35 @@ public class Play
         gc.destroyOtto();
     }
 
+    /// <summary>Runs body with every web request pointed at a listener of the test's own on this machine.</summary>
+    public static void WithEndpoint(Action<System.Net.HttpListener> body)
+    {
+        var listener = new System.Net.HttpListener();
+        int port = new System.Random().Next(20000, 60000);
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", "http://127.0.0.1:" + port);
+        try
+        {
+            body(listener);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", null);
+            listener.Stop();
+        }
+    }
+
+    /// <summary>Runs frames until the listener gets the next request.</summary>
+    public System.Net.HttpListenerRequest NextRequest(System.Net.HttpListener listener)
+    {
+        var next = listener.GetContextAsync();
+        for (int i = 0; i < 500 && !next.Wait(10); i++)
+            Frames(1);
+        next.Result.Response.Close();
+        return next.Result.Request;
+    }
+
     /// <summary>What the console shows while the action runs.</summary>
     public static string Output(Action action)
     {

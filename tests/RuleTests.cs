@@ -300,27 +300,17 @@ public class RuleTests
     public void AnalyticsRequestEscapesValuesAndReusesTheSavedDeviceId()
     {
         Assert.Equal("900150983cd24fb0d6963f7d28e17f72", AnalyticsManager.MD5Hash("abc"));
-        var listener = new System.Net.HttpListener();
-        int port = new System.Random().Next(40001, 60000);
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", "http://127.0.0.1:" + port);
-        try
+        Play.WithEndpoint(listener =>
         {
             var p = new Play(false);
             PlayerPrefs.SetString("DeviceGuid", "saved-device");
             p.Build();
-            JobTests.NextRequest(listener, p);
+            p.NextRequest(listener);
             p.gc.analyticsManager.SubmitData("room", "a b&c");
-            System.Net.HttpListenerRequest request = JobTests.NextRequest(listener, p);
+            System.Net.HttpListenerRequest request = p.NextRequest(listener);
             Assert.Contains("&value=a%20b%26c&", request.Url.Query);
             Assert.Equal(AnalyticsManager.MD5Hash("rooma b&c"), request.QueryString["recordID"]);
             Assert.Equal("saved-device", request.QueryString["session"]);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", null);
-            listener.Stop();
-        }
+        });
     }
 }
