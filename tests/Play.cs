@@ -18,8 +18,12 @@ public class Play
     public Scene scene;
     public GameController gc;
 
+    // Requests that no test listens for go to a closed port on this machine, never out.
+    const string ClosedPort = "http://127.0.0.1:9";
+
     static Dictionary<FieldInfo, object> FirstValues()
     {
+        Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", ClosedPort);
         var values = new Dictionary<FieldInfo, object>();
         foreach (Type t in typeof(GameController).Assembly.GetTypes())
         {
@@ -130,7 +134,7 @@ public class Play
         }
         finally
         {
-            Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", null);
+            Environment.SetEnvironmentVariable("UNITYWEBREQUEST_BASE_URL", ClosedPort);
             listener.Stop();
         }
     }

@@ -29,7 +29,11 @@ namespace UnityEngine
             return gameObjects.ToArray();
         }
 
-        /// <summary>Runs one frame of the given game seconds: Start, Update, coroutines, physics, destroys.</summary>
+        /// <summary>
+        /// Runs one frame of the given game seconds: Start, Update, due coroutines, the physics step and
+        /// the end-of-frame destroys. What was created during the frame starts before the physics step,
+        /// as Unity starts a behaviour before its first physics step.
+        /// </summary>
         public static void RunFrame(float seconds)
         {
             Time.Advance(seconds);

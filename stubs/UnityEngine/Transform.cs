@@ -11,7 +11,8 @@ namespace UnityEngine
 
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
-        public float localAngle;
+        [SerializeField]
+        float localAngle;
 
         public Transform parent
         {
