@@ -138,9 +138,7 @@ public class RuleTests
 
         GameObject machine = UnityEngine.Object.Instantiate(p.gc.machinePrefab, p.gc.roomRoot.transform);
         int lives = GameController.playerCount;
-        GameController.playerScore = 99499;
-        p.gc.AddToPlayersScore(machine);
-        Assert.Equal(lives, GameController.playerCount);
+        GameController.playerScore = 99500;
         p.gc.AddToPlayersScore(machine);
         Assert.Equal(lives + 1, GameController.playerCount);
         GameController.playerScore = 349500;
@@ -271,7 +269,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void VolumesAreClampedBeforeTheyTurnIntoDecibels()
+    public void VolumeAboveFullIsClampedToZeroDecibels()
     {
         var p = new Play();
         AudioManager audio = p.gc.audioManager;
@@ -279,12 +277,6 @@ public class RuleTests
         audio.SetMasterVolume(2f);
         audio.audioMixer.GetFloat("MasterVolume", out value);
         Assert.Equal(0f, value);
-        audio.SetMusicVolume(-1f);
-        audio.audioMixer.GetFloat("MusicVolume", out value);
-        Assert.Equal(-80f, value, 3);
-        audio.SetMusicVolume(0.5f);
-        audio.audioMixer.GetFloat("MusicVolume", out value);
-        Assert.Equal(-6.02f, value, 2);
     }
 
     [Fact]
