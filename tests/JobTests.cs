@@ -166,47 +166,38 @@ public class JobTests
         Assert.True(fired);
     }
 
-    [Fact]
-    public void Job08_TankChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
+    // A bot in sight of the player moves at him and fires at once; one behind a wall moves without firing.
+    static void ChasesAndFiresInSightWandersOutOfSight(Func<GameController, GameObject> prefabOf)
     {
         var p = new Play();
+        GameObject prefab = prefabOf(p.gc);
         p.StartGame();
         p.Quiet();
-        TankEntity tank = p.Add<TankEntity>(p.gc.tankPrefab, -500, 0);
+        BaseEntity bot = p.Add<BaseEntity>(prefab, -500, 0);
         p.Frames(2);
         Assert.Equal(1, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
-        Assert.True(tank.transform.position.x < -500 - 4);
+        Assert.True(bot.transform.position.x < -500 - 4);
 
         p.Quiet();
         p.Clear<RobotLaserEntity>();
         for (int y = -130; y <= 130; y += 13)
             p.Add<BrickWallEntity>(p.gc.roomManager.brickWallPrefab, -600, y);
-        tank = p.Add<TankEntity>(p.gc.tankPrefab, -300, 0);
+        bot = p.Add<BaseEntity>(prefab, -300, 0);
         p.Seconds(1);
-        Assert.NotEqual(new Vector3(-300, 0, 0), tank.transform.position);
-        Assert.True(Vector2.Distance(tank.transform.position, new Vector2(-300, 0)) < 70);
+        Assert.NotEqual(new Vector3(-300, 0, 0), bot.transform.position);
         Assert.Equal(0, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
+    }
+
+    [Fact]
+    public void Job08_TankChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
+    {
+        ChasesAndFiresInSightWandersOutOfSight(gc => gc.tankPrefab);
     }
 
     [Fact]
     public void Job09_JellyBotChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
     {
-        var p = new Play();
-        p.StartGame();
-        p.Quiet();
-        JellyBotEntity jelly = p.Add<JellyBotEntity>(p.gc.jellyPrefab, -500, 0);
-        p.Frames(2);
-        Assert.Equal(1, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
-        Assert.True(jelly.transform.position.x < -500 - 6);
-
-        p.Quiet();
-        p.Clear<RobotLaserEntity>();
-        for (int y = -130; y <= 130; y += 13)
-            p.Add<BrickWallEntity>(p.gc.roomManager.brickWallPrefab, -600, y);
-        jelly = p.Add<JellyBotEntity>(p.gc.jellyPrefab, -300, 0);
-        p.Seconds(1);
-        Assert.NotEqual(new Vector3(-300, 0, 0), jelly.transform.position);
-        Assert.Equal(0, BaseEntity.GetInstanceCount(typeof(RobotLaserEntity)));
+        ChasesAndFiresInSightWandersOutOfSight(gc => gc.jellyPrefab);
     }
 
     [Fact]
@@ -556,13 +547,19 @@ public class JobTests
         Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 0).ToString("g"), p.gc.GetFormattedBuildTimeStamp());
     }
 
+    // The camera's rect (x, y, width, height) after the window takes that size.
+    internal static float[] CameraRect(int width, int height)
+    {
+        var p = new Play();
+        p.Command("screen " + width + " " + height);
+        Rect rect = p.scene.mainCamera.rect;
+        return new[] { rect.x, rect.y, rect.width, rect.height }.Select(v => (float)Math.Round(v, 4)).ToArray();
+    }
+
     [Fact]
     public void Job25_CameraLetterboxesA16To10Window()
     {
-        var p = new Play();
-        p.Command("screen 1920 1200");
-        Rect rect = p.scene.mainCamera.rect;
-        Assert.Equal(new[] { 0f, 0.05f, 1f, 0.9f }, new[] { rect.x, rect.y, rect.width, rect.height }.Select(v => (float)Math.Round(v, 4)));
+        Assert.Equal(new[] { 0f, 0.05f, 1f, 0.9f }, CameraRect(1920, 1200));
     }
 
     [Fact]

@@ -282,10 +282,7 @@ public class RuleTests
     [Fact]
     public void CameraLetterboxesAWideWindowAtTheSides()
     {
-        var p = new Play();
-        p.Command("screen 2560 1080");
-        Rect rect = p.scene.mainCamera.rect;
-        Assert.Equal(new[] { 0.125f, 0f, 0.75f, 1f }, new[] { rect.x, rect.y, rect.width, rect.height }.Select(v => (float)Math.Round(v, 4)));
+        Assert.Equal(new[] { 0.125f, 0f, 0.75f, 1f }, JobTests.CameraRect(2560, 1080));
     }
 
     [Fact]

@@ -170,7 +170,7 @@ namespace UnityEngine
             bool isActive = go.activeInHierarchy;
             if (isActive == wasActive)
                 return;
-            foreach (MonoBehaviour mb in Behaviours(go, new List<MonoBehaviour>()))
+            foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>())
             {
                 if (isActive)
                     Wake(mb);
@@ -184,21 +184,6 @@ namespace UnityEngine
             if (mb.awoken && mb.enabled)
                 Call(mb, "OnDisable", null);
             mb.StopAllCoroutines();
-        }
-
-        // The behaviours of go and of its children that share its activity, parents first.
-        static List<MonoBehaviour> Behaviours(GameObject go, List<MonoBehaviour> list)
-        {
-            foreach (Component c in go.components.ToArray())
-                if (c is MonoBehaviour mb)
-                    list.Add(mb);
-            for (int i = 0; i < go.transform.childCount; i++)
-            {
-                GameObject child = go.transform.GetChild(i).gameObject;
-                if (child.activeSelf)
-                    Behaviours(child, list);
-            }
-            return list;
         }
 
         internal static void QueueDestroy(Object obj, float when)
@@ -241,7 +226,7 @@ namespace UnityEngine
                 return;
             }
             if (go.activeInHierarchy)
-                foreach (MonoBehaviour mb in Behaviours(go, new List<MonoBehaviour>()))
+                foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>())
                     Sleep(mb);
             foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true))
                 if (mb.awoken)
@@ -274,14 +259,7 @@ namespace UnityEngine
 
         internal static T Clone<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            GameObject source = original is GameObject g ? g : (original as Component)?.gameObject;
-            if (source == null)
-            {
-                var copy = (T)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>());
-                copy.name = original.name;
-                return copy;
-            }
+            GameObject source = original is GameObject g ? g : ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             GameObject clone = CloneTree(source, map);
             clone.name = source.name + "(Clone)";
@@ -291,14 +269,14 @@ namespace UnityEngine
             if (parent != null)
                 clone.transform.SetParent(parent, worldPositionStays);
             if (clone.activeInHierarchy)
-                foreach (MonoBehaviour mb in Behaviours(clone, new List<MonoBehaviour>()))
+                foreach (MonoBehaviour mb in clone.GetComponentsInChildren<MonoBehaviour>())
                     Wake(mb);
             return (T)map[original];
         }
 
         static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var clone = new GameObject(source.name, true);
+            var clone = new GameObject(source.name);
             clone.tag = source.tag;
             clone.layer = source.layer;
             if (!source.activeSelf)

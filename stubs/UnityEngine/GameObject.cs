@@ -20,18 +20,13 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name) : this(name, true)
-        {
-        }
-
-        internal GameObject(string name, bool register)
+        public GameObject(string name)
         {
             this.name = name;
             transform = new Transform();
             transform.gameObject = this;
             components.Add(transform);
-            if (register)
-                EngineLoop.Register(this);
+            EngineLoop.Register(this);
         }
 
         public GameObject gameObject
@@ -129,13 +124,6 @@ namespace UnityEngine
             foreach (Component c in components.ToArray())
                 if (c is MonoBehaviour mb)
                     EngineLoop.Call(mb, methodName, value);
-        }
-
-        internal void SendTrigger(Collider2D other)
-        {
-            foreach (Component c in components.ToArray())
-                if (c is MonoBehaviour mb)
-                    EngineLoop.Call(mb, "OnTriggerEnter2D", other);
         }
 
         public static GameObject Find(string name)

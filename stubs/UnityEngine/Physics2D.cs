@@ -294,8 +294,8 @@ namespace UnityEngine
             {
                 if (!a.live || !b.live)
                     continue;
-                a.gameObject.SendTrigger(b);
-                b.gameObject.SendTrigger(a);
+                a.SendMessage("OnTriggerEnter2D", b);
+                b.SendMessage("OnTriggerEnter2D", a);
             }
         }
     }
