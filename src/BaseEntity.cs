@@ -219,9 +219,9 @@ public class BaseEntity : MonoBehaviour
     }
 
     /// <summary>
-    /// Sorts a ReflectWallEntity hit by where this entity's nearest point lies in the wall's local
-    /// space: relPos (2, 0.5) gives VerticalWall, (0.5, 2) HorizontalWall. colDistance is 0 unless
-    /// a reflect wall is hit.
+    /// Sorts a ReflectWallEntity hit by where this entity's centre lies in the wall's local space
+    /// when the cast touches the wall: relPos (2, 0.5) gives VerticalWall, (0.5, 2) HorizontalWall.
+    /// colDistance is 0 unless a reflect wall is hit.
     /// </summary>
     protected Bounce BounceDirIfHitsReflectiveWall(Vector2 v2Direction, float distance, out float colDistance)
     {
@@ -241,7 +241,7 @@ public class BaseEntity : MonoBehaviour
             if (wallCol.GetComponent<ReflectWallEntity>() != null)
             {
                 // this is a reflect barrier
-                Vector2 closestPt = wallCol.ClosestPoint(transform.position);
+                Vector2 closestPt = wallCol.ClosestPoint((Vector2)transform.position + v2Direction * hits[0].distance);
                 Vector3 relPos = wallCol.transform.InverseTransformPoint(closestPt);
                 if (Mathf.Abs(relPos.x) > Mathf.Abs(relPos.y))
                 {

@@ -51,6 +51,12 @@ public class RuleTests
         BaseLaserEntity againstVertical = p.GuyLaser(0, 0, Direction.UpRight);
         p.Seconds(0.2f);
         Assert.Equal(new Vector2(-0.71f, 0.71f), Heading(againstVertical));
+
+        // It meets the wall across a segment boundary.
+        BaseLaserEntity acrossSegments = p.GuyLaser(0, 5, Direction.UpRight);
+        p.Seconds(0.2f);
+        Assert.True(acrossSegments != null);
+        Assert.Equal(new Vector2(-0.71f, 0.71f), Heading(acrossSegments));
     }
 
     [Fact]

@@ -103,18 +103,25 @@ namespace UnityEngine
             return Cast(direction, contactFilter, results, float.PositiveInfinity);
         }
 
-        /// <summary>Sweeps this collider's box along direction; hits nearest first, overlaps at 0.</summary>
+        /// <summary>Sweeps this collider's shape along direction; hits nearest first, overlaps at 0.</summary>
         public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance)
         {
-            return Sweep(center, extents, direction, contactFilter, results, distance);
+            return Sweep(Corners(), direction, contactFilter, results, distance);
         }
 
         public int Raycast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results)
         {
-            return Sweep(center, Vector2.zero, direction, contactFilter, results, float.PositiveInfinity);
+            return Sweep(new[] { center }, direction, contactFilter, results, float.PositiveInfinity);
         }
 
-        int Sweep(Vector2 from, Vector2 half, Vector2 direction, ContactFilter2D filter, RaycastHit2D[] results, float distance)
+        // The shape's corners; a circle stands as its bounding box.
+        internal virtual Vector2[] Corners()
+        {
+            Vector2 c = center, h = extents;
+            return new[] { c - h, c + new Vector2(h.x, -h.y), c + h, c + new Vector2(-h.x, h.y) };
+        }
+
+        int Sweep(Vector2[] shape, Vector2 direction, ContactFilter2D filter, RaycastHit2D[] results, float distance)
         {
             Vector2 dir = direction.normalized;
             var hits = new List<RaycastHit2D>();
@@ -122,7 +129,7 @@ namespace UnityEngine
             {
                 if (other == this || !filter.Accepts(other))
                     continue;
-                float t = SweepBox(from, half + other.extents, other.center, dir);
+                float t = SweepShape(shape, other.Corners(), dir);
                 if (t >= 0 && t <= distance)
                     hits.Add(new RaycastHit2D { collider = other, distance = t });
             }
@@ -133,26 +140,44 @@ namespace UnityEngine
             return count;
         }
 
-        // Distance along dir at which a point from p enters the box (center c, half h); 0 inside, -1 never.
-        static float SweepBox(Vector2 p, Vector2 h, Vector2 c, Vector2 dir)
+        // Distance along dir at which convex shape a, moving, first meets b (separating axes); 0 if they overlap, -1 never.
+        static float SweepShape(Vector2[] a, Vector2[] b, Vector2 dir)
         {
-            if (Math.Abs(p.x - c.x) < h.x && Math.Abs(p.y - c.y) < h.y)
-                return 0;
             float enter = 0, exit = float.PositiveInfinity;
-            float[] ps = { p.x, p.y }, hs = { h.x, h.y }, cs = { c.x, c.y }, ds = { dir.x, dir.y };
-            for (int i = 0; i < 2; i++)
-            {
-                if (ds[i] == 0)
+            foreach (Vector2[] shape in new[] { a, b })
+                for (int i = 0; i < shape.Length; i++)
                 {
-                    if (Math.Abs(ps[i] - cs[i]) >= hs[i])
-                        return -1;
-                    continue;
+                    Vector2 edge = shape[(i + 1) % shape.Length] - shape[i];
+                    if (edge == Vector2.zero)
+                        continue;
+                    Vector2 axis = new Vector2(-edge.y, edge.x);
+                    float aMin, aMax, bMin, bMax;
+                    Project(a, axis, out aMin, out aMax);
+                    Project(b, axis, out bMin, out bMax);
+                    float speed = Vector2.Dot(dir, axis);
+                    if (speed == 0)
+                    {
+                        if (aMax <= bMin || aMin >= bMax)
+                            return -1;
+                        continue;
+                    }
+                    float t1 = (bMin - aMax) / speed, t2 = (bMax - aMin) / speed;
+                    enter = Math.Max(enter, Math.Min(t1, t2));
+                    exit = Math.Min(exit, Math.Max(t1, t2));
                 }
-                float t1 = (cs[i] - hs[i] - ps[i]) / ds[i], t2 = (cs[i] + hs[i] - ps[i]) / ds[i];
-                enter = Math.Max(enter, Math.Min(t1, t2));
-                exit = Math.Min(exit, Math.Max(t1, t2));
-            }
             return enter < exit ? enter : -1;
+        }
+
+        static void Project(Vector2[] shape, Vector2 axis, out float min, out float max)
+        {
+            min = float.PositiveInfinity;
+            max = float.NegativeInfinity;
+            foreach (Vector2 p in shape)
+            {
+                float d = Vector2.Dot(p, axis);
+                min = Math.Min(min, d);
+                max = Math.Max(max, d);
+            }
         }
 
         /// <summary>The gap between the shapes, negative when they overlap.</summary>
@@ -201,6 +226,13 @@ namespace UnityEngine
                 float c = Math.Abs(Mathf.Cos(rad)), s = Math.Abs(Mathf.Sin(rad));
                 return new Vector2(c * hx + s * hy, s * hx + c * hy);
             }
+        }
+
+        internal override Vector2[] Corners()
+        {
+            Vector2 h = size / 2;
+            return new Vector2[] { transform.TransformPoint(offset - h), transform.TransformPoint(offset + new Vector2(h.x, -h.y)),
+                transform.TransformPoint(offset + h), transform.TransformPoint(offset + new Vector2(-h.x, h.y)) };
         }
 
         public override Vector2 ClosestPoint(Vector2 position)
