@@ -17,7 +17,7 @@ public class WallColorCycle : MonoBehaviour
     IEnumerator ChangeWallColor()
     {
         var tick = 0f;
-        while (wallSpriteRenderer.material.color != endColor)
+        while (true)
         {
             tick += Time.deltaTime * colorChangeSpeed;
             wallSpriteRenderer.material.color = Color.Lerp(startColor, endColor, Mathf.PingPong(Time.time * colorChangeSpeed, 1));

@@ -575,7 +575,10 @@ public class JobTests
         p.Seconds(0.4f);
         Assert.NotEqual(wallColor, walls.color);
         Assert.NotEqual(reflectColor, reflecting.color);
-        p.Seconds(4f);
+        p.Seconds(3.5f);
+        reflectColor = reflecting.color;
+        p.Seconds(0.5f);
+        Assert.NotEqual(reflectColor, reflecting.color);
 
         p.Quiet();
         p.Add<RobotEntity>(p.gc.robotPrefab, -600, 0);
