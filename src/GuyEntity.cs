@@ -38,6 +38,12 @@ public class GuyEntity : BaseEntity
         guyDeathCoroutine = null;
     }
 
+    // Deactivation stops DelayGuyShooting, so the shot delay ends here too.
+    void OnDisable()
+    {
+        delayShooting = null;
+    }
+
     // Update is called once per frame
     public virtual void Update()
     {

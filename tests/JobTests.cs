@@ -291,6 +291,16 @@ public class JobTests
         Assert.Equal(score + 3000, GameController.playerScore);
         Assert.Equal(1, p.gc.GetRoomCounter(new Vector2Int(1, 50)));
         Assert.False(GameController.pauseGameplayForRoomTransition);
+
+        // A shot, then he leaves within the shot's delay: in the next room he walks.
+        p.Seconds(2f);
+        p.Quiet();
+        p.Command("0 right fire");
+        p.gc.player.transform.position = new Vector3(-931, 150, 0);
+        p.Seconds(2.2f);
+        Assert.Equal(new Vector3(555, 150, 0), p.gc.player.transform.position);
+        p.Command("0.2 left");
+        Assert.True(p.gc.player.transform.position.x < 555);
     }
 
     [Fact]
