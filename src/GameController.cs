@@ -380,6 +380,7 @@ public class GameController : MonoBehaviour
 		if (endOfGame != null){StopCoroutine(endOfGame);}
 		endOfGame = null;
 		playerScore = 0;
+		nextFreeGuy = firstFreeGuy;
 
 		playerCount = playerCountStart;
 		StartNewGame();

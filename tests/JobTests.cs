@@ -206,6 +206,7 @@ public class JobTests
         var p = new Play();
         p.StartGame();
         p.Quiet();
+        GameController.enemyFireRate = 0;
         GameController.robotMovementSpeedMod = 10;
         p.Add<RobotEntity>(p.gc.robotPrefab, -600, 0);
         p.Command("0 right fire");
@@ -217,6 +218,21 @@ public class JobTests
         Assert.Equal(100020, GameController.playerScore);
         Assert.Equal(5, GameController.playerCount);
         Assert.Contains("guyTalk: freeGuySound", log);
+
+        // A second game gives its first free life at 100000 again.
+        GameController.playerScore = 0;
+        GameController.playerCount = 1;
+        p.RobotLaser(-700, 0, Direction.Left);
+        p.Seconds(7f);
+        p.Command("0 fire");
+        p.Seconds(5.2f);
+        Assert.Equal(4, GameController.playerCount);
+        p.Quiet();
+        GameController.playerScore = 99950;
+        p.Add<RobotEntity>(p.gc.robotPrefab, -600, 0);
+        p.Command("0 right fire");
+        p.Seconds(0.5f);
+        Assert.Equal(5, GameController.playerCount);
     }
 
     [Fact]
@@ -413,8 +429,9 @@ public class JobTests
         Assert.True(p.gc.gameOverOne.gameObject.activeSelf);
         p.Seconds(7f);
         Assert.True(p.gc.gameOverTwo.gameObject.activeSelf);
+        int packs = p.All<HealthEntity>().Length;
         p.Seconds(6.2f);
-        Assert.Equal(6, p.All<HealthEntity>().Length);
+        Assert.Equal(packs + 6, p.All<HealthEntity>().Length);
         p.Seconds(6f);
         Assert.Equal(new Vector2Int(0, 50), p.gc.roomManager.currentRoomCoord);
         Assert.Equal(100, GameController.globalRobotMoveSpeedMod);
