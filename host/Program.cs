@@ -43,6 +43,7 @@ public static class Program
                 break;
             case "settings":
                 scene.settingsButton.onClick.Invoke();
+                EngineLoop.RunFrame(FrameSeconds);
                 break;
             case "sound":
                 gc.settingsController.soundSlider.value = float.Parse(words[1], CultureInfo.InvariantCulture);

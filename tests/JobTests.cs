@@ -486,7 +486,6 @@ public class JobTests
         p.StartGame();
         p.Command("settings");
         Assert.True(GameController.pauseGameplay);
-        p.Frames(1);
         Assert.Equal("Sound 40", p.gc.settingsController.soundLabel.text);
         p.Command("sound 0.26");
         Assert.Equal("Sound 30", p.gc.settingsController.soundLabel.text);
