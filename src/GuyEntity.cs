@@ -38,10 +38,11 @@ public class GuyEntity : BaseEntity
         guyDeathCoroutine = null;
     }
 
-    // Deactivation stops DelayGuyShooting, so the shot delay ends here too.
+    // Deactivation stops DelayGuyShooting and guyDied, so the shot delay and the death end here too.
     void OnDisable()
     {
         delayShooting = null;
+        guyDeathCoroutine = null;
     }
 
     // Update is called once per frame
@@ -246,6 +247,12 @@ public class GuyEntity : BaseEntity
             PowerUpPlayerShots();
         }
 
+        // One death at a time: hits during the death sequence cost no more lives.
+        if (guyDeathCoroutine != null)
+        {
+            return;
+        }
+
         if (robotLaserEntity is OttoEntity)
         {
             GameController.ottoObject = null;
@@ -397,7 +404,7 @@ public class GuyEntity : BaseEntity
             GameController.instance.GameOver();
 
             guyDeathCoroutine = null;
-            yield return 0;
+            yield break;
         }
         else
         {

@@ -51,5 +51,6 @@ public class HighScoreDisplayController : MonoBehaviour
         }
 
         yield return new WaitForSeconds(IdleTimeTillClose);
+        gameObject.SetActive(false);
     }
 }

@@ -177,7 +177,7 @@ public class JellyBotEntity : BaseEntity
 
             if (direction != Direction.None)
             {
-                GameObject laser = Instantiate(laserPrefab, GameController.instance.roomRoot.transform);
+                laser = Instantiate(laserPrefab, GameController.instance.roomRoot.transform);
                 BaseLaserEntity laserEntity = laser.GetComponent<BaseLaserEntity>();
                 laserEntity.Init(transform.position, direction, this.gameObject);
 

@@ -146,8 +146,8 @@ public class TankEntity : BaseEntity {
             }
 
             if (dir != Direction.None) {
-                GameObject g = Instantiate(laserPrefab, GameController.instance.roomRoot.transform);
-                BaseLaserEntity b = g.GetComponent<BaseLaserEntity>();
+                laser = Instantiate(laserPrefab, GameController.instance.roomRoot.transform);
+                BaseLaserEntity b = laser.GetComponent<BaseLaserEntity>();
                 b.Init(transform.position, dir, this.gameObject);
 
                 StartCoroutine(DelayTankFire());

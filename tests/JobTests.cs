@@ -241,7 +241,7 @@ public class JobTests
         var p = new Play();
         p.StartGame();
         p.Quiet();
-        string log = Play.Output(() => { p.RobotLaser(-700, 0, Direction.Left); p.Seconds(0.5f); });
+        string log = Play.Output(() => { p.RobotLaser(-700, 0, Direction.Left); p.RobotLaser(-700, 0, Direction.Left); p.Seconds(0.5f); });
         Assert.Equal(3, GameController.playerCount);
         Assert.Contains("robotTalk: randomRobotTauntsGuyDead", log);
         Assert.True(GameController.pauseGameplayForGuyDeath);
