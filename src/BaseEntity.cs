@@ -74,7 +74,7 @@ public class BaseEntity : MonoBehaviour
         {
             // The int overload excludes the max, so any index from 0 to Length-1 can be picked.
             int rand = Random.Range(0, randomDeathPrefabs.Length);
-            GameObject newObj = (GameObject)Object.Instantiate(
+            GameObject newObj = Object.Instantiate(
                                     randomDeathPrefabs[rand], GameController.instance ? GameController.instance.roomRoot.transform : null, false);
             newObj.transform.localPosition = transform.localPosition;
         }

@@ -69,14 +69,14 @@ public class BossClawEntity : BaseEntity
     {
         if (GameController.instance.CanEnemyFire())
         {
-            Vector2 offsettttt = new Vector2(0, 120);
+            Vector2 offset = new Vector2(0, 120);
             Vector2 v2Player = player.transform.position;
 
 
             switch (position)
             {
-                case 0: v2Player.y -= offsettttt.y; break;
-                case 2: v2Player.y += offsettttt.y; break;
+                case 0: v2Player.y -= offset.y; break;
+                case 2: v2Player.y += offset.y; break;
             }
 
             Vector2 v2Self = transform.position;
@@ -92,13 +92,13 @@ public class BossClawEntity : BaseEntity
     {
         if (GameController.instance.CanEnemyFire())
         {
-            Vector2 offsettttt = new Vector2(0, 50);
+            Vector2 offset = new Vector2(0, 50);
 
 
             switch (position)
             {
-                case 0: targetSpot.y -= offsettttt.y; break;
-                case 1: targetSpot.y += offsettttt.y; break;
+                case 0: targetSpot.y -= offset.y; break;
+                case 1: targetSpot.y += offset.y; break;
             }
 
             Vector2 v2Self = transform.position;

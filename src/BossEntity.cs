@@ -81,29 +81,29 @@ public class BossEntity : BaseEntity
                 }
                 else if (myClaws.Length == 4)
                 {
-                    int ooi = 0;
+                    int clawIndex = 0;
                     int curYOffset = Random.Range(-100, 100);
 
                     foreach (var c in myClaws)
                     {
                         if (c != null)
                         {
-                            c.SpreadFire(ooi, curYOffset);
-                            ooi = ooi + 1;
+                            c.SpreadFire(clawIndex, curYOffset);
+                            clawIndex = clawIndex + 1;
                         }
 
                         yield return new WaitForSeconds(0.5f);
                     }
 
-                    ooi = ooi - 1;
+                    clawIndex = clawIndex - 1;
                     curYOffset = Random.Range(-100, 100);
 
                     foreach (var c in myClaws)
                     {
                         if (c != null)
                         {
-                            c.SpreadFire(ooi, curYOffset);
-                            ooi = ooi - 1;
+                            c.SpreadFire(clawIndex, curYOffset);
+                            clawIndex = clawIndex - 1;
                         }
                         yield return new WaitForSeconds(0.5f);
                     }
@@ -113,14 +113,14 @@ public class BossEntity : BaseEntity
                 }
                 else if (myClaws.Length == 3)
                 {
-                    int ooi = 0;
+                    int clawIndex = 0;
 
                     foreach (var c in myClaws)
                     {
                         if (c != null)
                         {
-                            c.TriFire(ooi);
-                            ooi++;
+                            c.TriFire(clawIndex);
+                            clawIndex++;
                         }
                     }
 
@@ -128,15 +128,15 @@ public class BossEntity : BaseEntity
                 }
                 else if (myClaws.Length == 2)
                 {
-                    int ooi = 0;
+                    int clawIndex = 0;
 
-                    Vector2 offsettttt = new Vector2(-822, Random.Range(222, -232));
+                    Vector2 targetSpot = new Vector2(-822, Random.Range(222, -232));
                     foreach (var c in myClaws)
                     {
                         if (c != null)
                         {
-                            c.BiFire(ooi, offsettttt);
-                            ooi++;
+                            c.BiFire(clawIndex, targetSpot);
+                            clawIndex++;
                         }
                     }
 
@@ -144,9 +144,9 @@ public class BossEntity : BaseEntity
                 }
                 else if (myClaws.Length == 1)
                 {
-                    int ooi = 0;
+                    int shotCount = 0;
 
-                    while (ooi < 5)
+                    while (shotCount < 5)
                     {
                         if (myClaws[0] != null)
                         {
@@ -154,7 +154,7 @@ public class BossEntity : BaseEntity
                         }
 
                         yield return new WaitForSeconds(0.1f);
-                        ooi++;
+                        shotCount++;
                     }
 
                     yield return new WaitForSeconds(1.0f);
@@ -194,7 +194,7 @@ public class BossEntity : BaseEntity
     {
         for (int i = 0; i < num; i++)
         {
-            GameObject robot = (GameObject)Instantiate(GameController.instance.robotPrefab, GameController.instance.roomRoot.transform);
+            GameObject robot = Instantiate(GameController.instance.robotPrefab, GameController.instance.roomRoot.transform);
 
             int xAdd = Random.Range(100, 200);
             int yPos = Random.Range(400, -400);

@@ -233,16 +233,14 @@ public class GuyEntity : BaseEntity
     private void OnTriggerEnter2D(Collider2D col)
     {
         var colGameObj = col.gameObject;
-        var colLayerName = LayerMask.LayerToName(colGameObj.layer);
-        var robotLaserEntity = colGameObj.GetComponent<BaseEntity>();
-        var pauseGameplay = GameController.pauseGameplay;
+        var otherBase = colGameObj.GetComponent<BaseEntity>();
 
-        if (robotLaserEntity is NukeEntity)
+        if (otherBase is NukeEntity)
         { 
             PowerUpPlayerNuke();        
         }
 
-        if (robotLaserEntity is PowerUpEntity)
+        if (otherBase is PowerUpEntity)
         {
             PowerUpPlayerShots();
         }
@@ -253,17 +251,17 @@ public class GuyEntity : BaseEntity
             return;
         }
 
-        if (robotLaserEntity is OttoEntity)
+        if (otherBase is OttoEntity)
         {
             GameController.ottoObject = null;
             GameController.instance.DestroyAllHealthPacks();
             guyDeathCoroutine = StartCoroutine(guyDied());
         }
 
-        if ((robotLaserEntity is RobotLaserEntity)
-            || (robotLaserEntity is RobotEntity)
-            || (robotLaserEntity is TankEntity)
-            || (robotLaserEntity is JellyBotEntity))
+        if ((otherBase is RobotLaserEntity)
+            || (otherBase is RobotEntity)
+            || (otherBase is TankEntity)
+            || (otherBase is JellyBotEntity))
         {
             AudioManager.instance.PlayRandomPlayerDiedTaunt();
             guyDeathCoroutine = StartCoroutine(guyDied());
@@ -271,16 +269,16 @@ public class GuyEntity : BaseEntity
 
         if (!GameController.pauseGameplay)
         { 
-            if (robotLaserEntity is BossEntity
-                || robotLaserEntity is BossClawEntity
-                || robotLaserEntity is BossClawLaserEntity)
+            if (otherBase is BossEntity
+                || otherBase is BossClawEntity
+                || otherBase is BossClawLaserEntity)
             {
                 AudioManager.instance.PlayRandomPlayerDiedBossTaunt();
                 guyDeathCoroutine = StartCoroutine(guyDied());
             }
         }
 
-        if (robotLaserEntity is GuyLaserEntity)
+        if (otherBase is GuyLaserEntity)
         {
             if (AudioManager.instance.shotHimself != null)
             {

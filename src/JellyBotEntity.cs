@@ -213,16 +213,16 @@ public class JellyBotEntity : BaseEntity
 
     private void OnTriggerEnter2D(Collider2D col)
     {
-        var robotLaserEntity = col.GetComponent<BaseEntity>();
+        var otherBase = col.GetComponent<BaseEntity>();
 
-        if (robotLaserEntity is BaseLaserEntity)
+        if (otherBase is BaseLaserEntity)
         { 
             DoDeathEffects();
             GameController.instance.AddToPlayersScore(gameObject);
             Destroy(gameObject);
 
         }
-        if (robotLaserEntity is GuyEntity)
+        if (otherBase is GuyEntity)
         {
             DoDeathEffects();
             GameController.instance.AddToPlayersScore(gameObject);

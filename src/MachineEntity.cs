@@ -74,10 +74,10 @@ public class MachineEntity : BaseEntity
 
     private void OnTriggerEnter2D(Collider2D col)
     {
-        var BaseEntity = col.GetComponent<BaseEntity>();
-        var robotLaserEntity = BaseEntity as BaseLaserEntity;
+        var otherBase = col.GetComponent<BaseEntity>();
+        var laserEntity = otherBase as BaseLaserEntity;
         
-        if (robotLaserEntity != null)
+        if (laserEntity != null)
         {
             killBotSpawner();
 

@@ -24,9 +24,9 @@ public class NukeEntity : BaseEntity
     }
     private void OnTriggerEnter2D(Collider2D col)
     {
-        var guyEntity = col.GetComponent<BaseEntity>();
+        var otherBase = col.GetComponent<BaseEntity>();
 
-        if (guyEntity is GuyEntity)
+        if (otherBase is GuyEntity)
         {
             Destroy(gameObject);
         }

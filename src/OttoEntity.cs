@@ -51,10 +51,10 @@ public class OttoEntity : BaseEntity
 
     private void OnTriggerEnter2D(Collider2D col)
     {
-        var BaseEntity = col.GetComponent<BaseEntity>();
-        var robotLaserEntity = BaseEntity as BaseLaserEntity;
+        var otherBase = col.GetComponent<BaseEntity>();
+        var laserEntity = otherBase as BaseLaserEntity;
 
-        if (robotLaserEntity is GuyLaserEntity)
+        if (laserEntity is GuyLaserEntity)
         {
             GameController.instance.StartOttoCo(2, 0);
             AudioManager.instance.StopOttoSound();
@@ -66,7 +66,7 @@ public class OttoEntity : BaseEntity
 
         }
 
-        if (BaseEntity is GuyEntity)
+        if (otherBase is GuyEntity)
         {
             AudioManager.instance.StopOttoSound();
 

@@ -31,10 +31,10 @@ public class PowerEntity : BaseEntity
 
     private void OnTriggerEnter2D(Collider2D col)
     {
-        var BaseEntity = col.GetComponent<BaseEntity>();
-        var robotLaserEntity = BaseEntity as BaseLaserEntity;
+        var otherBase = col.GetComponent<BaseEntity>();
+        var laserEntity = otherBase as BaseLaserEntity;
 
-        if (robotLaserEntity != null)
+        if (laserEntity != null)
         {
             setpowerIsDown();
             powerAnimator.SetTrigger("powerDown");

@@ -24,10 +24,9 @@ public class PowerUpEntity : BaseEntity
     }
     private void OnTriggerEnter2D(Collider2D col)
     {
-        var BaseEntity = col.GetComponent<BaseEntity>();
-        var robotLaserEntity = BaseEntity as BaseLaserEntity;
+        var otherBase = col.GetComponent<BaseEntity>();
 
-        if (BaseEntity is GuyEntity)
+        if (otherBase is GuyEntity)
         {
             Destroy(gameObject);
         }

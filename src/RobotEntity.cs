@@ -154,17 +154,16 @@ public class RobotEntity : BaseEntity
 
     private void OnTriggerEnter2D(Collider2D col)
     {
-        var BaseEntity = col.GetComponent<BaseEntity>();
-        var robotLaserEntity = BaseEntity as BaseLaserEntity;
+        var otherBase = col.GetComponent<BaseEntity>();
 
-        if (BaseEntity is BaseLaserEntity)
+        if (otherBase is BaseLaserEntity)
         {
             DoDeathEffects();
             GameController.instance.AddToPlayersScore(gameObject);
             Destroy(gameObject);
 
         }
-        if (BaseEntity is GuyEntity)
+        if (otherBase is GuyEntity)
         {
             DoDeathEffects();
             GameController.instance.AddToPlayersScore(gameObject);

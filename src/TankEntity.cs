@@ -147,8 +147,8 @@ public class TankEntity : BaseEntity {
 
             if (dir != Direction.None) {
                 laser = Instantiate(laserPrefab, GameController.instance.roomRoot.transform);
-                BaseLaserEntity b = laser.GetComponent<BaseLaserEntity>();
-                b.Init(transform.position, dir, this.gameObject);
+                BaseLaserEntity laserEntity = laser.GetComponent<BaseLaserEntity>();
+                laserEntity.Init(transform.position, dir, this.gameObject);
 
                 StartCoroutine(DelayTankFire());
             }
@@ -162,14 +162,14 @@ public class TankEntity : BaseEntity {
     }
 
     private void OnTriggerEnter2D(Collider2D col) {
-        BaseEntity component = col.GetComponent<BaseEntity>();
+        BaseEntity otherBase = col.GetComponent<BaseEntity>();
 
-        if (component is BaseLaserEntity) {
+        if (otherBase is BaseLaserEntity) {
             DoDeathEffects();
             GameController.instance.AddToPlayersScore(this.gameObject);
             GameObject.Destroy(this.gameObject);
         }
-        if (component is GuyEntity) {
+        if (otherBase is GuyEntity) {
             DoDeathEffects();
             GameController.instance.AddToPlayersScore(this.gameObject);
             GameObject.Destroy(this.gameObject);
