@@ -32,24 +32,24 @@ public class CameraAspectRatio : MonoBehaviour
         // 0.9 at y 0.05.
         if (windowaspect < 1.0f)
         {
-            Rect rect2 = camera.rect;
-            rect2.width = 1f;
-            rect2.height = windowaspect;
-            rect2.x = 0f;
-            rect2.y = (1f - windowaspect) / 2f;
-            camera.rect = rect2;
+            Rect rect = camera.rect;
+            rect.width = 1f;
+            rect.height = windowaspect;
+            rect.x = 0f;
+            rect.y = (1f - windowaspect) / 2f;
+            camera.rect = rect;
         }
         else
         {
             // Wider than 16:9, so bars go at the sides. Example: 2560x1080 gives 1.333, so width
             // 0.75 at x 0.125.
             float rheight = 1.0f / windowaspect;
-            Rect rect3 = camera.rect;
-            rect3.width = rheight;
-            rect3.height = 1f;
-            rect3.x = (1f - rheight) / 2f;
-            rect3.y = 0f;
-            camera.rect = rect3;
+            Rect rect = camera.rect;
+            rect.width = rheight;
+            rect.height = 1f;
+            rect.x = (1f - rheight) / 2f;
+            rect.y = 0f;
+            camera.rect = rect;
         }
         ScreenSizeX = Screen.width;
         ScreenSizeY = Screen.height;

@@ -320,14 +320,11 @@ public class GuyEntity : BaseEntity
     IEnumerator PowerUpTimer()
     {
         GameController.maxLasers = 10;
-        Direction direction = Direction.Up;
 
         for (int i = 0; i < 15; i++)
         { 
-            foreach (Direction direction_Loopvariable in Enum.GetValues(typeof(Direction)))
+            foreach (Direction direction in Enum.GetValues(typeof(Direction)))
             {
-                direction = direction_Loopvariable;
-
                 if (direction != Direction.None)
                 {
                     laser = Instantiate(laserPrefab, GameController.instance.roomRoot.transform);

@@ -16,7 +16,7 @@ public class JellyBotEntity : BaseEntity
     public Sprite robotRight;
     GameObject player;
     public float speedBoost = 200f;
-    bool tankCanFire = true;
+    bool jellyCanFire = true;
     private Vector2[] quadrants = new Vector2[] {
         Vector2.left,
         Vector2.right,
@@ -72,11 +72,9 @@ public class JellyBotEntity : BaseEntity
     private float getNewPath()
     {
         float newDistance = 0;
-        float distToWall = 0;
-        int randNumQuad = 0;
-        randNumQuad = UnityEngine.Random.Range(0, 4);
+        int randNumQuad = UnityEngine.Random.Range(0, 4);
 
-        distToWall = DistanceToWall(quadrants[randNumQuad]);
+        float distToWall = DistanceToWall(quadrants[randNumQuad]);
         if (distToWall == -1)
         {
             switch (randNumQuad)
@@ -135,7 +133,7 @@ public class JellyBotEntity : BaseEntity
     {
 
         int laserCount = BaseEntity.GetInstanceCount(typeof(RobotLaserEntity));
-        if (laser == null && laserCount < 1 + GameController.robotShotCountMod + 1  && tankCanFire && GameController.instance.CanEnemyFire())
+        if (laser == null && laserCount < 1 + GameController.robotShotCountMod + 1  && jellyCanFire && GameController.instance.CanEnemyFire())
         {
             Vector3 pObj = player.transform.position;
             Vector3 aObj = transform.position;
@@ -188,9 +186,9 @@ public class JellyBotEntity : BaseEntity
 
     private IEnumerator DelayJellyFire()
     {
-        tankCanFire = false;
+        jellyCanFire = false;
         yield return new UnityEngine.WaitForSeconds(.5f);
-        tankCanFire = true;
+        jellyCanFire = true;
     }
 
 

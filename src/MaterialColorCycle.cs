@@ -19,10 +19,8 @@ public class MaterialColorCycle : MonoBehaviour
 
     IEnumerator ChangeWallColor()
     {
-        var tick = 0f;
         while (true)
         {
-            tick += Time.deltaTime * colorChangeSpeed;
             targetMaterial.color = Color.Lerp(startColor, endColor, Mathf.PingPong(Time.time * colorChangeSpeed, 1f));
 
             if (!smoothCycle)

@@ -16,10 +16,8 @@ public class WallColorCycle : MonoBehaviour
 
     IEnumerator ChangeWallColor()
     {
-        var tick = 0f;
         while (true)
         {
-            tick += Time.deltaTime * colorChangeSpeed;
             wallSpriteRenderer.material.color = Color.Lerp(startColor, endColor, Mathf.PingPong(Time.time * colorChangeSpeed, 1));
 
             if (!smoothCycle)
