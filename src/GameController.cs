@@ -314,7 +314,7 @@ public class GameController : MonoBehaviour
 		GameObject boss = Instantiate (bossPrefab, roomRoot.transform);
 		int x = 4 * 260 + 130;
 		int y = 2 * 260;
-		boss.transform.position = new Vector3(-953 + x, 533 - y, 0.0f);
+		boss.transform.position = new Vector3(RoomManager.orgX + x, RoomManager.orgY - y, 0.0f);
 		AudioManager.instance.PlayGuyTauntBossPregame ();
 	}
 
@@ -489,19 +489,19 @@ public class GameController : MonoBehaviour
                         GameObject instantiatedSpawner = GameObject.Instantiate(machinePrefab, roomRoot.transform);
                         int spawnerXPos = x * 260 + 130;
                         int spawnerYPos = y * 260 + 130;
-                        instantiatedSpawner.transform.position = new Vector3(-953+spawnerXPos, 533-spawnerYPos, 0);
+                        instantiatedSpawner.transform.position = new Vector3(RoomManager.orgX + spawnerXPos, RoomManager.orgY - spawnerYPos, 0);
 						break;
 					case RoomDefinition.SpawnType.Power:
 						GameObject instantiatedPower = GameObject.Instantiate(powerPrefab, roomRoot.transform);
 						int powerXPos = x * 260 + 130;
 						int powerYPos = y * 260 + 130;
-						instantiatedPower.transform.position = new Vector3(-953+powerXPos, 533-powerYPos, 0);
+						instantiatedPower.transform.position = new Vector3(RoomManager.orgX + powerXPos, RoomManager.orgY - powerYPos, 0);
 						break;
 					case RoomDefinition.SpawnType.Easy:
 						GameObject instantiatedRobot = GameObject.Instantiate(robotPrefab, roomRoot.transform);
 						int robotXPos = x * 260 + 130 + Random.Range(-60, 60);
 						int robotYPos = y * 260 + 130 + Random.Range(-60, 60);
-						instantiatedRobot.transform.position = new Vector3(-953+robotXPos, 533-robotYPos, 0);
+						instantiatedRobot.transform.position = new Vector3(RoomManager.orgX + robotXPos, RoomManager.orgY - robotYPos, 0);
 						if (firstSpawn == true)
 						{
 							yield return new WaitForSeconds(0.4f);
@@ -515,7 +515,7 @@ public class GameController : MonoBehaviour
 						GameObject instantiatedTank = GameObject.Instantiate(tankPrefab, roomRoot.transform);
 						int tankXPos = x * 260 + 130 + Random.Range(-60, 60);
 						int tankYPos = y * 260 + 130 + Random.Range(-60, 60);
-						instantiatedTank.transform.position = new Vector3(-953+tankXPos, 533-tankYPos, 0);
+						instantiatedTank.transform.position = new Vector3(RoomManager.orgX + tankXPos, RoomManager.orgY - tankYPos, 0);
 						if (firstSpawn == true)
 						{
 							yield return new WaitForSeconds(0.7f);
@@ -529,7 +529,7 @@ public class GameController : MonoBehaviour
 						GameObject instantiatedJelly = GameObject.Instantiate(jellyPrefab, roomRoot.transform);
 						int jellyXPos = x * 260 + 130 + Random.Range(-60, 60);
 						int jellyYPos = y * 260 + 130 + Random.Range(-60, 60);
-						instantiatedJelly.transform.position = new Vector3(-953+jellyXPos, 533-jellyYPos, 0);
+						instantiatedJelly.transform.position = new Vector3(RoomManager.orgX + jellyXPos, RoomManager.orgY - jellyYPos, 0);
 						if (firstSpawn == true)
 						{
 							yield return new WaitForSeconds(0.7f);
@@ -546,7 +546,7 @@ public class GameController : MonoBehaviour
 							GameObject instantiatedHealth = GameObject.Instantiate(healthPrefab, roomRoot.transform);
 							int healthXPos = x * 260 + 130 + Random.Range(-60, 60);
 							int healthYPos = y * 260 + 130 + Random.Range(-60, 60);
-							instantiatedHealth.transform.position = new Vector3(-953+healthXPos, 533-healthYPos, 0);
+							instantiatedHealth.transform.position = new Vector3(RoomManager.orgX + healthXPos, RoomManager.orgY - healthYPos, 0);
 						}
 						break;
 					case RoomDefinition.SpawnType.PowerUp:
@@ -555,7 +555,7 @@ public class GameController : MonoBehaviour
 							GameObject instantiatedPowerUp = GameObject.Instantiate(powerUpPrefab, roomRoot.transform);
 							int powerUpXPos = x * 260 + 130 + Random.Range(-60, 60);
 							int powerUpYPos = y * 260 + 130 + Random.Range(-60, 60);
-							instantiatedPowerUp.transform.position = new Vector3(-953+powerUpXPos, 533-powerUpYPos, 0);
+							instantiatedPowerUp.transform.position = new Vector3(RoomManager.orgX + powerUpXPos, RoomManager.orgY - powerUpYPos, 0);
 						}
 						break;
                     case RoomDefinition.SpawnType.Nuke:
@@ -564,14 +564,14 @@ public class GameController : MonoBehaviour
                             GameObject instantiatedNuke = GameObject.Instantiate(nukePrefab, roomRoot.transform);
                             int nukeXPos = x * 260 + 130 + Random.Range(-60, 60);
                             int nukeYPos = y * 260 + 130 + Random.Range(-60, 60);
-                            instantiatedNuke.transform.position = new Vector3(-953 + nukeXPos, 533 - nukeYPos, 0);
+                            instantiatedNuke.transform.position = new Vector3(RoomManager.orgX + nukeXPos, RoomManager.orgY - nukeYPos, 0);
                         }
                         break;
                     case RoomDefinition.SpawnType.Shield:
 						GameObject instantiatedShield = GameObject.Instantiate(shieldPrefab, roomRoot.transform);
 						int shieldXPos = x * 260 + 130 + 100;
 						int shieldYPos = y * 260 + 130;
-						instantiatedShield.transform.position = new Vector3(-953+shieldXPos, 533-shieldYPos, 0);
+						instantiatedShield.transform.position = new Vector3(RoomManager.orgX + shieldXPos, RoomManager.orgY - shieldYPos, 0);
 						break;
 					case RoomDefinition.SpawnType.None:		//this is also the default case
 						break;
@@ -617,17 +617,17 @@ public class GameController : MonoBehaviour
 			{
 				case 0:
 					GameObject presentNuke = GameObject.Instantiate(nukePrefab, roomRoot.transform);
-					presentNuke.transform.position = new Vector3(-953 + xPixel, 533 - yPixel, 0);
+					presentNuke.transform.position = new Vector3(RoomManager.orgX + xPixel, RoomManager.orgY - yPixel, 0);
 					Debug.Log("placed nuke");
 					break;
 				case 1:
 					GameObject presentPowerup = GameObject.Instantiate(powerUpPrefab, roomRoot.transform);
-					presentPowerup.transform.position = new Vector3(-953 + xPixel, 533 - yPixel, 0);
+					presentPowerup.transform.position = new Vector3(RoomManager.orgX + xPixel, RoomManager.orgY - yPixel, 0);
 					Debug.Log("placed flash");
 					break;
 				case 2:
 					GameObject presentHealth = GameObject.Instantiate(healthPrefab, roomRoot.transform);
-					presentHealth.transform.position = new Vector3(-953 + xPixel, 533 - yPixel, 0);
+					presentHealth.transform.position = new Vector3(RoomManager.orgX + xPixel, RoomManager.orgY - yPixel, 0);
 					Debug.Log("placed health");
 					break;
 			}
@@ -713,11 +713,11 @@ public class GameController : MonoBehaviour
 
 				if (guyObj.transform.position.x > -175)
 				{
-					ottoObject.transform.position = new Vector3((float)(-1050), (float)(Random.Range(-540, 540)), (float)(-3.0));
+					ottoObject.transform.position = new Vector3(-1050, Random.Range(-540, 540), -3.0f);
 				}
 				else
 				{
-					ottoObject.transform.position = new Vector3((float)(800), (float)(Random.Range(-540, 540)), (float)(-3.0));
+					ottoObject.transform.position = new Vector3(800, Random.Range(-540, 540), -3.0f);
 				}
 				
 				if (AudioManager.instance.bladeFury != null)
@@ -761,9 +761,8 @@ public class GameController : MonoBehaviour
 	{
 		float transitionDurationSec = 2.0f;
 
-		// magic
-		float oneScreenHeight = 1053;
-		float oneScreenWidth = 1573;
+		float oneScreenHeight = RoomManager.roomHeightInPixels;
+		float oneScreenWidth = RoomManager.roomWidthInPixels;
 
 		float scrollDistance = 0;
 		Vector2 scrollDir = new Vector2();
@@ -1000,7 +999,7 @@ public class GameController : MonoBehaviour
                 GameObject instantiatedHealth = GameObject.Instantiate(healthPrefab, roomRoot.transform);
                 int healthXPos = x1 * 260 + 130 + Random.Range(-160, 160);
                 int healthYPos = y * 260 + Random.Range(-160, 160);
-                instantiatedHealth.transform.position = new Vector3(-953 + healthXPos, 533 - healthYPos, 0);
+                instantiatedHealth.transform.position = new Vector3(RoomManager.orgX + healthXPos, RoomManager.orgY - healthYPos, 0);
             
         }
 
