@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job of shared/JOBS.md, through the start program's scene and frames.</summary>
+/// <summary>One test for each job the game does, through the start program's scene and frames.</summary>
 public class JobTests
 {
     static void Near(float expected, float actual, float tolerance = 0.5f)
@@ -19,7 +19,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job01_AttractModeLoopsHomeInstructionsHighScoresWithSavedVolumes()
+    public void AttractModeLoopsHomeInstructionsHighScoresWithSavedVolumes()
     {
         var p = new Play(false);
         PlayerPrefs.SetFloat("SoundVolume", 0.5f);
@@ -43,7 +43,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_FireStartsAGameInTheStartingRoom()
+    public void FireStartsAGameInTheStartingRoom()
     {
         var p = new Play();
         p.Seconds(1.1f);
@@ -58,7 +58,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_RoomWithoutFileFallsBackToTheSampleRoomUnderItsRoot()
+    public void RoomWithoutFileFallsBackToTheSampleRoomUnderItsRoot()
     {
         var p = new Play();
         var root = new GameObject("room");
@@ -79,7 +79,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_RoomCellsSpawnEveryKindWithDelaysAndAShield()
+    public void RoomCellsSpawnEveryKindWithDelaysAndAShield()
     {
         var p = new Play();
         p.Seconds(1.1f);
@@ -105,7 +105,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_PlayerWalksEightWaysAndStopsAtAWall()
+    public void PlayerWalksEightWaysAndStopsAtAWall()
     {
         var p = new Play();
         p.StartGame();
@@ -120,7 +120,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_PlayerShootsTwoLasersAtATimeThatStopAtTheWall()
+    public void PlayerShootsTwoLasersAtATimeThatStopAtTheWall()
     {
         var p = new Play();
         p.StartGame();
@@ -141,7 +141,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_RobotsWalkAtThePlayerAndFireAlongALine()
+    public void RobotsWalkAtThePlayerAndFireAlongALine()
     {
         var p = new Play();
         p.StartGame();
@@ -189,19 +189,19 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_TankChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
+    public void TankChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
     {
         ChasesAndFiresInSightWandersOutOfSight(gc => gc.tankPrefab);
     }
 
     [Fact]
-    public void Job09_JellyBotChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
+    public void JellyBotChasesAndFiresWhenItSeesThePlayerAndWandersWhenNot()
     {
         ChasesAndFiresInSightWandersOutOfSight(gc => gc.jellyPrefab);
     }
 
     [Fact]
-    public void Job10_KillsScoreWithTheRoomSpeedBonusAndAFreeLifeAt100000()
+    public void KillsScoreWithTheRoomSpeedBonusAndAFreeLifeAt100000()
     {
         var p = new Play();
         p.StartGame();
@@ -236,7 +236,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_DyingCostsALifeAndTheLastOneEndsTheGame()
+    public void DyingCostsALifeAndTheLastOneEndsTheGame()
     {
         var p = new Play();
         p.StartGame();
@@ -263,7 +263,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_OttoComesAfterTheTimeoutChasesAndComesBackFasterWhenShot()
+    public void OttoComesAfterTheTimeoutChasesAndComesBackFasterWhenShot()
     {
         var p = new Play();
         p.StartGame();
@@ -291,7 +291,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_LeavingThroughAnOpeningScrollsToTheNextRoomWithAClearedBonus()
+    public void LeavingThroughAnOpeningScrollsToTheNextRoomWithAClearedBonus()
     {
         var p = new Play();
         p.StartGame();
@@ -320,7 +320,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_PickUpsGiveALifeFasterShotsAndANuke()
+    public void PickUpsGiveALifeFasterShotsAndANuke()
     {
         var p = new Play();
         p.StartGame();
@@ -350,7 +350,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job15_SpawnerMachineMakesARobotEverySpawnTimerUntilShot()
+    public void SpawnerMachineMakesARobotEverySpawnTimerUntilShot()
     {
         var p = new Play();
         p.StartGame();
@@ -372,7 +372,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job16_ShootingThePowerGeneratorStopsEveryRobot()
+    public void ShootingThePowerGeneratorStopsEveryRobot()
     {
         var p = new Play();
         p.StartGame();
@@ -391,7 +391,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job17_BossLosesItsClawsThenDiesAndANewHarderRoundStarts()
+    public void BossLosesItsClawsThenDiesAndANewHarderRoundStarts()
     {
         var p = new Play();
         p.StartGame();
@@ -439,7 +439,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job18_QualifyingScoreEntersThreeInitialsAndSavesThem()
+    public void QualifyingScoreEntersThreeInitialsAndSavesThem()
     {
         var p = new Play();
         p.StartGame();
@@ -461,7 +461,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job19_HighScoreTableShowsTheSavedScoresLineByLine()
+    public void HighScoreTableShowsTheSavedScoresLineByLine()
     {
         var p = new Play(false);
         HighScorePrefs.MergeEntryAndSaveToPrefs("NEW", 99999);
@@ -480,7 +480,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job20_SettingsPanelPausesAndSetsSavedVolumesInTenths()
+    public void SettingsPanelPausesAndSetsSavedVolumesInTenths()
     {
         var p = new Play();
         p.StartGame();
@@ -499,7 +499,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job21_SoundPlaysThemeTauntMusicAndEffectsOnTheirChannels()
+    public void SoundPlaysThemeTauntMusicAndEffectsOnTheirChannels()
     {
         var p = new Play();
         string log = Play.Output(() => p.Frames(1));
@@ -515,7 +515,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job22_AnalyticsSendsEventsAndScoresWithRecordAndDeviceIds()
+    public void AnalyticsSendsEventsAndScoresWithRecordAndDeviceIds()
     {
         Play.WithEndpoint(listener =>
         {
@@ -537,7 +537,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job23_CheatCodesTypedDuringAGame()
+    public void CheatCodesTypedDuringAGame()
     {
         var p = new Play();
         p.StartGame();
@@ -559,7 +559,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job24_HudShowsScoreLivesBonusFpsVersionAndBuildTime()
+    public void HudShowsScoreLivesBonusFpsVersionAndBuildTime()
     {
         var p = new Play();
         p.StartGame();
@@ -583,13 +583,13 @@ public class JobTests
     }
 
     [Fact]
-    public void Job25_CameraLetterboxesA16To10Window()
+    public void CameraLetterboxesA16To10Window()
     {
         Assert.Equal(new[] { 0f, 0.05f, 1f, 0.9f }, CameraRect(1920, 1200));
     }
 
     [Fact]
-    public void Job26_EffectsRemoveTurnCycleColoursAndStartAnimationsAtRandom()
+    public void EffectsRemoveTurnCycleColoursAndStartAnimationsAtRandom()
     {
         var p = new Play();
         p.Seconds(1.1f);
@@ -625,7 +625,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job27_DebugOverlayListsLiveEntityCounts()
+    public void DebugOverlayListsLiveEntityCounts()
     {
         var p = new Play();
         p.StartGame();
@@ -638,7 +638,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job28_RoomAndDirectionHelpers()
+    public void RoomAndDirectionHelpers()
     {
         Assert.Equal("Room0050", RoomManager.GetRoomNameFromCoord(new Vector2Int(0, 50)));
         Assert.Equal(new Vector2Int(16, 45), RoomManager.GetRoomCoordFromName("Room1645"));
