@@ -420,7 +420,8 @@ public class GuyEntity : BaseEntity
         GameController.pauseGameplayForGuyDeath = false;
         GameController.instance.DelayEnemyFire();
 
-        guyDeathCoroutine = null;    }
+        guyDeathCoroutine = null;
+    }
 
     private IEnumerator bloodyPrints()
     {
